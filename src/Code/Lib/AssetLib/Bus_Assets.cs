@@ -4,6 +4,7 @@ using System.Text;
 using System.Collections;
 using System.Web;
 using COSystemLib;
+using Base = COSystemLib.Base;
 
 namespace AssetLib.Consumables
 {
