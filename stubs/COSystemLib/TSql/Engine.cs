@@ -329,7 +329,7 @@ namespace COSystemLib.TSql
                 else
                 {
                     col += type.Contains("char") || type.Contains("text") || type.Contains("date") ? "TEXT"
-                        : type.Contains("int") || type == "bit" ? "INTEGER" : "REAL";
+                        : type.Contains("int") || type == "bit" ? "INTEGER" : "DOUBLE";
                     foreach (ConstraintDefinition k in d.Constraints)
                     {
                         if (k is NullableConstraintDefinition && !((NullableConstraintDefinition)k).Nullable) col += " NOT NULL";

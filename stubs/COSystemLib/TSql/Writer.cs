@@ -235,8 +235,8 @@ namespace COSystemLib.TSql
         {
             string name = f.FunctionName.Value.ToLowerInvariant();
             IList<ScalarExpression> p = f.Parameters;
-            string args = string.Join(", ", p.Select(Expr));
             if (f.OverClause != null) throw Unsupported(f);
+            string args = name == "datediff" || name == "dateadd" ? null : string.Join(", ", p.Select(Expr));
             switch (name)
             {
                 case "isnull": return "ifnull(" + args + ")";
@@ -246,7 +246,8 @@ namespace COSystemLib.TSql
                 case "wygl_charge_getaccountbook": return "tsql_accountbook(" + args + ")";
                 case "datediff":
                 case "dateadd":
-                    string part = p[0] is ColumnReferenceExpression ? ((ColumnReferenceExpression)p[0]).MultiPartIdentifier.Identifiers[0].Value : "";
+                    string part = p[0] is IdentifierLiteral ? ((IdentifierLiteral)p[0]).Value
+                        : p[0] is ColumnReferenceExpression ? ((ColumnReferenceExpression)p[0]).MultiPartIdentifier.Identifiers[0].Value : "";
                     if (!part.Equals("month", StringComparison.OrdinalIgnoreCase) && !part.Equals("mm", StringComparison.OrdinalIgnoreCase)) throw Unsupported(f);
                     return "tsql_" + name + "('month', " + Expr(p[1]) + ", " + Expr(p[2]) + ")";
                 case "count": case "sum": case "max": case "min": case "avg":
