@@ -44,7 +44,7 @@ namespace AssetLib.Asset
         /// </summary>
         public string Delete(long ID)
         {
-            string sql = "Delete From Assets_InventoryDetail Where ID ";
+            string sql = "Delete From Assets_InventoryDetail Where ID=" + ID;
             ReturnCode code = DataSource.Query(sql);
             return code.Code == 100 ? code.Code.ToString() : code.Summary;
         }
