@@ -1,0 +1,117 @@
+-- AssetLib 的存储过程 (SQL Server)
+
+-- 资产领用/调拨: 记下原使用部门、使用人、保管人与新的, 把资产交给新使用人
+Create Procedure Asset_Asset_Consuming
+	@UserID bigint,
+	@AssetsID bigint,
+	@NowUserID bigint = NULL,
+	@NowDepID varchar(20) = NULL,
+	@Amount decimal(18,2) = NULL,
+	@OpDate datetime = NULL,
+	@CustodianID bigint = NULL,
+	@DealUserID bigint = NULL,
+	@Remark varchar(200) = NULL,
+	@Place varchar(250) = NULL,
+	@BackDate datetime = NULL,
+	@Action varchar(20) = NULL,
+	@FileId bigint = NULL
+As
+Begin
+	Declare @Status int, @OrgDepartmentID bigint, @OrgUserID bigint, @OrgCustodianID bigint
+	Declare @NowDepartmentID bigint, @SubjectCode varchar(20)
+	Select @Status=IsNull(Status,0), @OrgDepartmentID=DepartmentID, @OrgUserID=ManagerUserID, @OrgCustodianID=CustodianID
+	From Assets_AssetsInfo Where ID=@AssetsID
+	If (@Status Is Null)
+		RaisError('资产不存在', 16, 1)
+	Else
+	Begin
+		Select @NowDepartmentID=DepartmentID From System_Users Where UserID=@NowUserID
+		If (IsNull(@NowDepID,'')<>'') Set @NowDepartmentID=@NowDepID
+		If (IsNull(@Action,'')<>'') Set @SubjectCode=@Action
+		Else If (@Status=0) Set @SubjectCode='6002'
+		Else Set @SubjectCode='6003'
+		Insert Into Assets_AssetsChange(AssetsID,SubjectCode,OrgDepartmentID,OrgUserID,OrgCustodianID,NowDepartmentID,NowUserID,CustodianID,
+			Amount,OpDate,BackDate,DealUserID,FileId,Remark,ActionUserID,ActionDate)
+		Values(@AssetsID,@SubjectCode,@OrgDepartmentID,@OrgUserID,@OrgCustodianID,@NowDepartmentID,@NowUserID,@CustodianID,
+			IsNull(@Amount,1),IsNull(@OpDate,GetDate()),@BackDate,@DealUserID,@FileId,@Remark,@UserID,GetDate())
+		Update Assets_AssetsInfo Set DepartmentID=@NowDepartmentID,ManagerUserID=@NowUserID,CustodianID=@CustodianID,
+			Place=Case When IsNull(@Place,'')='' Then Place Else @Place End,
+			Status=Case When @SubjectCode='6013' Then 5 Else 1 End
+		Where ID=@AssetsID
+	End
+End
+GO
+-- 资产归还/报废/遗失/出售等变更: 记下原使用人, 归还、报废、遗失、出售时收回资产
+Create Procedure Asset_Asset_Action
+	@UserID bigint,
+	@AssetsID bigint,
+	@SubjectCode varchar(20),
+	@OpDate datetime = NULL,
+	@DealUserID bigint = NULL,
+	@Remark varchar(200) = NULL,
+	@AmendsSum varchar(200) = NULL,
+	@FileId bigint = NULL
+As
+Begin
+	Declare @Status int, @OrgDepartmentID bigint, @OrgUserID bigint, @OrgCustodianID bigint
+	Select @Status=IsNull(Status,0), @OrgDepartmentID=DepartmentID, @OrgUserID=ManagerUserID, @OrgCustodianID=CustodianID
+	From Assets_AssetsInfo Where ID=@AssetsID
+	If (@Status Is Null)
+		RaisError('资产不存在', 16, 1)
+	Else
+	Begin
+		Insert Into Assets_AssetsChange(AssetsID,SubjectCode,OrgDepartmentID,OrgUserID,OrgCustodianID,Amount,AmendsSum,
+			OpDate,DealUserID,FileId,Remark,ActionUserID,ActionDate)
+		Values(@AssetsID,@SubjectCode,@OrgDepartmentID,@OrgUserID,@OrgCustodianID,1,
+			Case When IsNull(@AmendsSum,'')='' Then 0 Else Convert(decimal(18,2),@AmendsSum) End,
+			IsNull(@OpDate,GetDate()),@DealUserID,@FileId,@Remark,@UserID,GetDate())
+		If (@SubjectCode In ('6004','6009','6008','6011'))
+			Update Assets_AssetsInfo Set DepartmentID=NULL,ManagerUserID=NULL,CustodianID=NULL,
+				Status=Case @SubjectCode When '6004' Then 0 When '6009' Then 2 When '6008' Then 3 Else 4 End
+			Where ID=@AssetsID
+	End
+End
+GO
+-- 资产变动报表: 条件为 NULL 或 '' 时不限
+Create Procedure Asset_Asset_ChangeReport
+	@UserID bigint,
+	@BeginDateStr varchar(20) = NULL,
+	@EndDateStr varchar(20) = NULL,
+	@AssetsID varchar(200) = NULL,
+	@SubjectCode varchar(20) = NULL
+As
+Begin
+	Select A.*, B.AssetsID As AssetsCode, B.AssetsName, S.SubjectName
+	From Assets_AssetsChange A
+	Left Join Assets_AssetsInfo B On A.AssetsID=B.ID
+	Left Join Wygl_Charge_SysSubject S On A.SubjectCode=S.SubjectCode
+	Where (IsNull(@BeginDateStr,'')='' Or Convert(varchar(10),A.OpDate,23)>=Convert(varchar(10),Convert(DateTime,@BeginDateStr),23))
+		And (IsNull(@EndDateStr,'')='' Or Convert(varchar(10),A.OpDate,23)<=Convert(varchar(10),Convert(DateTime,@EndDateStr),23))
+		And (IsNull(@AssetsID,'')='' Or B.AssetsID=@AssetsID)
+		And (IsNull(@SubjectCode,'')='' Or A.SubjectCode=@SubjectCode)
+	Order By A.OpDate, A.ID
+End
+GO
+-- 复制资产: 新编号, 其余照抄, 未使用且无使用人
+Create Procedure Asset_Asset_Copy
+	@AssetsID varchar(200),
+	@ID bigint,
+	@UserID bigint
+As
+Begin
+	If not exists(Select 1 From Assets_AssetsInfo Where ID=@ID)
+		RaisError('资产不存在', 16, 1)
+	Else
+		Insert Into Assets_AssetsInfo(AssetsID,FixedAssetsID,AssetsName,CatalogID,Spec,Units,TypeID,Attribute,Brand,Amouts,OrgValue,Source,
+			SupplierID,SupplierName,SupplierContacts,SupplierPhone,BuyDate,OpDate,FinanceDate,AccountMonth,AmendsMonth,DealUserID,Place,
+			DepartmentID,ManagerUserID,CustodianID,ManageDepartmentID,ManageCompanyId,Status,IsCheck,BillCode,BuyAccount,
+			DoupCompanyName,DoupCompanyID,DoupContacts,DoupPhone,DoupAdd,DoupBeginDate,DoupEndDate,DoupEvidence,
+			NoTaxAmount,TaxRate,LinkTaskID,AssetOwnerName,Remark)
+		Select @AssetsID,FixedAssetsID,AssetsName,CatalogID,Spec,Units,TypeID,Attribute,Brand,Amouts,OrgValue,Source,
+			SupplierID,SupplierName,SupplierContacts,SupplierPhone,BuyDate,OpDate,FinanceDate,AccountMonth,AmendsMonth,DealUserID,Place,
+			NULL,NULL,NULL,ManageDepartmentID,ManageCompanyId,0,IsCheck,BillCode,BuyAccount,
+			DoupCompanyName,DoupCompanyID,DoupContacts,DoupPhone,DoupAdd,DoupBeginDate,DoupEndDate,DoupEvidence,
+			NoTaxAmount,TaxRate,LinkTaskID,AssetOwnerName,Remark
+		From Assets_AssetsInfo Where ID=@ID
+End
+GO
