@@ -115,3 +115,75 @@ Begin
 		From Assets_AssetsInfo Where ID=@ID
 End
 GO
+-- 计提折旧: 当月已入账且未提完的资产按 原值/折旧月数 计提; 重算时替换当月记录
+Create Procedure Asset_Asset_Depreciate
+	@AccountMonth varchar(20),
+	@UserID bigint
+As
+Begin
+	Declare @MonthBegin datetime
+	Set @MonthBegin=Convert(DateTime,@AccountMonth+'01')
+	Begin Transaction
+	Delete Assets_DepreciateDetail Where AccountMonth=@AccountMonth
+	Delete Assets_DepreciateLog Where AccountMonth=@AccountMonth
+	Insert Into Assets_DepreciateDetail(AccountMonth,AssetsID,DepreciateSum)
+	Select @AccountMonth, ID, Convert(decimal(18,2),Round(OrgValue/AmendsMonth,2))
+	From Assets_AssetsInfo
+	Where IsNull(AmendsMonth,0)>0 And FinanceDate Is Not Null
+		And DateDiff(Month,FinanceDate,@MonthBegin)>=0
+		And DateDiff(Month,FinanceDate,@MonthBegin)<AmendsMonth
+	Insert Into Assets_DepreciateLog(AccountMonth,UserID,ActionDate) Values(@AccountMonth,@UserID,GetDate())
+	Commit Transaction
+	Select A.*, B.AssetsID As AssetsCode, B.AssetsName
+	From Assets_DepreciateDetail A Left Join Assets_AssetsInfo B On A.AssetsID=B.ID
+	Where A.AccountMonth=@AccountMonth
+	Order By B.AssetsID
+End
+GO
+-- 资产清单: 条件为 NULL 或 '' 时不限
+Create Procedure Asset_Assets_InventoryReport
+	@BeginDateStr varchar(20) = NULL,
+	@EndDateStr varchar(20) = NULL,
+	@AssetsID varchar(200) = NULL,
+	@DepartmentID varchar(20) = NULL,
+	@TypeID varchar(20) = NULL,
+	@CatalogID varchar(20) = NULL,
+	@ManagerUserID varchar(20) = NULL,
+	@Source varchar(50) = NULL,
+	@SubjectCode varchar(20) = NULL
+As
+Begin
+	Select A.*, B.CatalogName As ClassName, D.DepartmentName, U.UserName As ManagerUserName
+	From Assets_AssetsInfo A
+	Left Join Assets_AssetsCatalog B On A.CatalogID=B.ID
+	Left Join System_Department D On A.DepartmentID=D.DepartmentID
+	Left Join System_Users U On A.ManagerUserID=U.UserID
+	Where (IsNull(@BeginDateStr,'')='' Or Convert(varchar(10),A.BuyDate,23)>=Convert(varchar(10),Convert(DateTime,@BeginDateStr),23))
+		And (IsNull(@EndDateStr,'')='' Or Convert(varchar(10),A.BuyDate,23)<=Convert(varchar(10),Convert(DateTime,@EndDateStr),23))
+		And (IsNull(@AssetsID,'')='' Or A.AssetsID=@AssetsID)
+		And (IsNull(@DepartmentID,'')='' Or A.DepartmentID=@DepartmentID)
+		And (IsNull(@TypeID,'')='' Or A.TypeID=@TypeID)
+		And (IsNull(@CatalogID,'')='' Or A.CatalogID=@CatalogID)
+		And (IsNull(@ManagerUserID,'')='' Or A.ManagerUserID=@ManagerUserID)
+		And (IsNull(@Source,'')='' Or A.Source=@Source)
+		And (IsNull(@SubjectCode,'')='' Or Exists(Select 1 From Assets_AssetsChange C Where C.AssetsID=A.ID And C.SubjectCode=@SubjectCode))
+	Order By A.ID
+End
+GO
+-- 部门资产汇总: 截至该月末购入的资产数与原值合计
+Create Procedure Asset_Assets_DepartmentReport
+	@Year bigint,
+	@Month bigint,
+	@UserID bigint
+As
+Begin
+	Declare @End datetime
+	Set @End=DateAdd(Month,1,Convert(DateTime,Convert(varchar(8),@Year*10000+@Month*100+1)))
+	Select A.DepartmentID, D.DepartmentName, Count(*) As Amount, Sum(IsNull(A.OrgValue,0)) As OrgValue
+	From Assets_AssetsInfo A
+	Left Join System_Department D On A.DepartmentID=D.DepartmentID
+	Where Convert(varchar(10),A.BuyDate,23)<Convert(varchar(10),@End,23)
+	Group By A.DepartmentID, D.DepartmentName
+	Order By A.DepartmentID
+End
+GO
