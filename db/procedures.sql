@@ -187,3 +187,61 @@ Begin
 	Order By A.DepartmentID
 End
 GO
+-- 易耗品入库(6001)、领用(6002)、报废(6009): 改库存并记下操作
+Create Procedure Asset_Consumables_Action
+	@UserID bigint,
+	@AssetsID bigint,
+	@SubjectCode varchar(20),
+	@OpDate datetime = NULL,
+	@DealUserID bigint = NULL,
+	@Amount decimal(18,2) = NULL,
+	@Remark varchar(200) = NULL,
+	@NowUserID bigint = NULL,
+	@SumAmount decimal(18,2) = NULL,
+	@SupplierID bigint = NULL
+As
+Begin
+	Declare @NowAmount decimal(18,2), @NowDepartmentID bigint
+	Select @NowAmount=IsNull(NowAmouts,0) From Assets_ConsumablesInfo Where ID=@AssetsID
+	If (@NowAmount Is Null)
+		RaisError('易耗品不存在', 16, 1)
+	Else
+	Begin
+		If (@SubjectCode='6001')
+		Begin
+			Set @NowAmount=@NowAmount+IsNull(@Amount,0)
+			Update Assets_ConsumablesInfo Set NowAmouts=@NowAmount,Amouts=IsNull(Amouts,0)+IsNull(@Amount,0) Where ID=@AssetsID
+			If (IsNull(@SupplierID,0)<>0) Update Assets_ConsumablesInfo Set SupplierID=@SupplierID Where ID=@AssetsID
+		End
+		Else If (@SubjectCode In ('6002','6009'))
+		Begin
+			Set @NowAmount=@NowAmount-IsNull(@Amount,0)
+			Update Assets_ConsumablesInfo Set NowAmouts=@NowAmount Where ID=@AssetsID
+		End
+		Select @NowDepartmentID=DepartmentID From System_Users Where UserID=@NowUserID
+		Insert Into Assets_ConsumablesChange(ConsumablesID,SubjectCode,NowDepartmentID,NowUserID,Amount,NowAmount,OpDate,DealUserID,Remark,ActionUserID,ActionDate)
+		Values(@AssetsID,@SubjectCode,@NowDepartmentID,@NowUserID,@Amount,@NowAmount,IsNull(@OpDate,GetDate()),@DealUserID,@Remark,@UserID,GetDate())
+	End
+End
+GO
+-- 易耗品库存报表: 期间内入库、出库与现有库存
+Create Procedure Asset_Consumables_InventoryReport
+	@BeginDateStr varchar(20) = NULL,
+	@EndDateStr varchar(20) = NULL
+As
+Begin
+	Select C.ConsumablesID As ID, C.SubjectCode, C.Amount
+	Into #Period
+	From Assets_ConsumablesChange C
+	Where (IsNull(@BeginDateStr,'')='' Or Convert(varchar(10),C.OpDate,23)>=Convert(varchar(10),Convert(DateTime,@BeginDateStr),23))
+		And (IsNull(@EndDateStr,'')='' Or Convert(varchar(10),C.OpDate,23)<=Convert(varchar(10),Convert(DateTime,@EndDateStr),23))
+	Select A.ID, A.ConsumablesID, A.ConsumablesName, B.CatalogName As ClassName,
+		IsNull((Select Sum(P.Amount) From #Period P Where P.ID=A.ID And P.SubjectCode='6001'),0) As InAmount,
+		IsNull((Select Sum(P.Amount) From #Period P Where P.ID=A.ID And P.SubjectCode In ('6002','6009')),0) As OutAmount,
+		IsNull(A.NowAmouts,0) As NowAmount
+	From Assets_ConsumablesInfo A
+	Left Join Assets_ConsumablesCatalog B On A.CatalogID=B.ID
+	Order By A.ID
+	Drop Table #Period
+End
+GO

@@ -275,7 +275,7 @@ namespace AssetLib.Consumables
 							" Declare @NowDepartmentID Bigint "+//--当前所属部门ID ,根据当前使用人拿
 							" Declare @AssetsID	bigint "+					//--资产ID
 							" Declare @SubjectCode	varchar(20) "+				//--科目代码
-								" Select @AssetsID=AssetsID ,@SubjectCode=SubjectCode From Assets_AssetsChange Where ID=@ID "+
+								" Select @AssetsID=ConsumablesID ,@SubjectCode=SubjectCode From Assets_ConsumablesChange Where ID=@ID "+
 							" if(@NowUserID>0) "+
 							" Begin "+
 							"	Select @NowDepartmentID=DepartmentID From System_Users Where UserID=@NowUserID	"+
@@ -286,14 +286,14 @@ namespace AssetLib.Consumables
 							" End "+
 							" IF (@SubjectCode='6001') "+ //--6001 表示购入
 							" Begin "+
-							" Update Assets_AssetsInfo  "+
+							" Update Assets_ConsumablesInfo  "+
 							"	Set BuyDate=@OpDate "+
 							"	Where ID=@AssetsID "+
 							" End "+
-							" Update Assets_AssetsInfo  "+
+							" Update Assets_ConsumablesInfo  "+
 							"	Set DepartmentID=@NowDepartmentID,ManagerUserID=@NowUserID "+
 							"	Where ID=@AssetsID "+
-							" Update Assets_AssetsChange  "+
+							" Update Assets_ConsumablesChange  "+
 							"	Set NowDepartmentID=@NowDepartmentID,NowUserID=@NowUserID, "+
 							"	DealUserID=@DealUserID,OpDate=@OpDate,Remark=@Remark, "+
 							"	ActionUserID=@UserID,ActionDate=GetDate() "+
@@ -321,45 +321,45 @@ namespace AssetLib.Consumables
 							" Set @ID="+SqlLong(ID)+
 							" Declare @AssetsID	bigint "+					//--资产ID
 							" Declare @SubjectCode	varchar(20) "+				//--科目代码
-							" Select @AssetsID=AssetsID ,@SubjectCode=SubjectCode From Assets_AssetsChange Where ID=@ID "+
+							" Select @AssetsID=ConsumablesID ,@SubjectCode=SubjectCode From Assets_ConsumablesChange Where ID=@ID "+
 							" if(@SubjectCode='6002') --领取\n"+//--6002 表示领用
 							" Begin "+
-							" Update Assets_AssetsInfo  "+
+							" Update Assets_ConsumablesInfo  "+
 							"	Set DepartmentID=null,ManagerUserID=null,Status='0'"+ 
 							"	Where ID=@AssetsID "+
 							" End "+
 							" if(@SubjectCode='6003') --调拨\n"+//--6003 表示调拨
 							" Begin "+
-							" Update Assets_AssetsInfo  "+//--取此次领用记录对应的上一次记录
+							" Update Assets_ConsumablesInfo  "+//--取此次领用记录对应的上一次记录
 							"	Set DepartmentID=B.OrgDepartmentID,ManagerUserID=B.OrgUserID "+
-							"	From Assets_AssetsInfo A Left Join Assets_AssetsChange B "+ 
+							"	From Assets_ConsumablesInfo A Left Join Assets_ConsumablesChange B "+ 
 							"	On A.ID=@AssetsID And B.ID=@ID Where A.ID=@AssetsID "+
 							" End "+
 							" if(@SubjectCode='6004') --归还\n"+//--6004 表示归还
 							" Begin "+
-							" Update Assets_AssetsInfo  "+
+							" Update Assets_ConsumablesInfo  "+
 							"	Set DepartmentID=B.OrgDepartmentID,ManagerUserID=B.OrgUserID,Status=Convert(bigint,'1') "+
-							"	From Assets_AssetsInfo A Left Join Assets_AssetsChange B "+ 
+							"	From Assets_ConsumablesInfo A Left Join Assets_ConsumablesChange B "+ 
 							"	On A.ID=@AssetsID And B.ID=@ID Where A.ID=@AssetsID "+
 							" End "+ 
 							" if(@SubjectCode='6009') --报废\n"+//--6009 表示报废
 							" Begin "+
-							" if exists(Select 1 From Assets_AssetsChange Where ID=@ID And OrgUserID Is Not Null )"+//--报废前是使用中
+							" if exists(Select 1 From Assets_ConsumablesChange Where ID=@ID And OrgUserID Is Not Null )"+//--报废前是使用中
 							"	Begin "+
-							" Update Assets_AssetsInfo  "+
+							" Update Assets_ConsumablesInfo  "+
 							"	Set DepartmentID=B.OrgDepartmentID,ManagerUserID=B.OrgUserID,Status='1' "+
-							"	From Assets_AssetsInfo A Left Join Assets_AssetsChange B "+ 
+							"	From Assets_ConsumablesInfo A Left Join Assets_ConsumablesChange B "+ 
 							"	On A.ID=@AssetsID And B.ID=@ID Where A.ID=@AssetsID "+
 							"	End "+
 							"	Else "+
 							"	Begin "+//--报废前是未使用 "+
-							" Update Assets_AssetsInfo  "+
+							" Update Assets_ConsumablesInfo  "+
 							"	Set DepartmentID=null,ManagerUserID=null,Status='0' "+
-							"	From Assets_AssetsInfo A Left Join Assets_AssetsChange B "+ 
+							"	From Assets_ConsumablesInfo A Left Join Assets_ConsumablesChange B "+ 
 							"	On A.ID=@AssetsID And B.ID=@ID Where A.ID=@AssetsID "+
 							"	End "+ 
 							" End "+
-							" Delete Assets_AssetsChange Where ID=@ID "+
+							" Delete Assets_ConsumablesChange Where ID=@ID "+
 							" \n";
 				DataTable myTable=new DataTable();
                 COSystemLib.DataSource.Execute(sql, null);
@@ -425,7 +425,7 @@ namespace AssetLib.Consumables
 		/// <returns>1=成功,其它=失败</returns>
 		public int  Delete(string AssetsID)
 		{
-			Parameters.addConditions("AND", "AssetsID="+SqlLong(AssetsID));
+			Parameters.addConditions("AND", "ConsumablesID="+SqlLong(AssetsID));
 			return submit(COSystemLib.BusinessBase.OperatorType.Delete);
 		}
 

@@ -194,8 +194,8 @@ Commit Transaction");
  Select ConsumablesID Into #AssetsInfo From Assets_ConsumablesChange Where ConsumablesID IN("+ID+@") And SubjectCode In ('6003')
  Insert Into #AssetsInfo Select ID From Assets_ConsumablesInfo Where ID IN( "+ID+@") And Status In ('2','3') 
  Delete Assets_ConsumablesChange Where ConsumablesID IN(" + ID + @") And ConsumablesID Not In (Select ConsumablesID From #AssetsInfo) 
- Select Count(*) As Count From  Assets_ConsumablesInfo Where  ID IN( " + ID + @") And ConsumablesID Not In (Select ConsumablesID From #AssetsInfo) 
- Delete Assets_ConsumablesInfo Where  ID IN( " + ID + @") And ConsumablesID Not In (Select ConsumablesID From #AssetsInfo) 
+ Select Count(*) As Count From  Assets_ConsumablesInfo Where  ID IN( " + ID + @") And ID Not In (Select ConsumablesID From #AssetsInfo) 
+ Delete Assets_ConsumablesInfo Where  ID IN( " + ID + @") And ID Not In (Select ConsumablesID From #AssetsInfo) 
  Drop Table #AssetsInfo ";
             DataTable ds = new DataTable();
             COSystemLib.DataSource.Query(strQuery, null, ds);
