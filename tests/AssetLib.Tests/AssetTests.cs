@@ -30,6 +30,11 @@ namespace AssetLib.Tests
             Assert.Equal("ZC-J3-001", list.Rows[0]["AssetsID"]);
             Assert.Equal(0, a.QueryAssets(" And A.AssetsID='no-such-code'").Rows.Count);
             Assert.Equal(0, a.GetAssetByIdList(new[] { "x" }).Rows.Count);
+
+            System.Web.HttpContext.Current.Session["ManageDepartmentsID"] = dept.ToString();
+            Assert.Equal(0, a.QueryAssets(" And A.ID=" + id).Rows.Count);
+            Exec("Insert Into System_UserDepartmentRight Values(" + UserID + "," + dept + ")");
+            Assert.Equal(1, a.QueryAssets(" And A.ID=" + id).Rows.Count);
         }
 
         static string Update(Asset.Asset a, long id, string code, string spec, string amouts, string orgValue, string place)
