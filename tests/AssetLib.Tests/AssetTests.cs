@@ -8,13 +8,26 @@ namespace AssetLib.Tests
     public class AssetTests : DbTest
     {
         [Fact]
-        public void Job3And4_RegisterAndFindAssets()
+        public void Job3_RegisterAnAsset()
+        {
+            Asset.Asset a = new Asset.Asset();
+            long id = NewAsset("ZC-J3-000", Catalog("登记类"), Dept("登记部"));
+            Assert.Equal(id, a.Query(" And A.AssetsID='ZC-J3-000'").Rows[0]["ID"]);
+            long other;
+            Assert.Equal(100, a.Add(new Hashtable { { "AssetsName", "打印机" }, { "Remark", "" }, { "FinanceDate", "2026-04-08" } }, out other).Code);
+            DataRow r = a.Query(" And A.ID=" + other).Rows[0];
+            Assert.Equal("打印机", r["AssetsName"]);
+            Assert.Equal(System.DBNull.Value, r["Remark"]);
+            Assert.Equal(202604L, r["AccountMonth"]);
+        }
+
+        [Fact]
+        public void Job4_FindAndListAssets()
         {
             long catalog = Catalog("办公设备");
             long dept = Dept("行政部");
             Asset.Asset a = new Asset.Asset();
             long id = NewAsset("ZC-J3-001", catalog, dept);
-            Assert.True(id > 0);
 
             DataTable dt = a.QueryAssets(" And A.AssetsID='ZC-J3-001'");
             Assert.Equal(1, dt.Rows.Count);

@@ -92,7 +92,7 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job24And26_StockInIssueScrapAndStockReport()
+        public void Job24_StockInIssueAndScrap()
         {
             long catalog = NewCatalog("库存耗材");
             long dept = Dept("耗材部"), user = User("王五", dept);
@@ -115,12 +115,25 @@ namespace AssetLib.Tests
             Assert.Equal("耗材部", rows.Rows[1]["NowDepartmentName"]);
             Assert.Equal(11.0, rows.Rows[1]["NowAmount"]);
             Assert.True(change.Action("99999999", "6002", "2026-02-02", deal, "", "1").Code < 0);
+        }
+
+        [Fact]
+        public void Job26_ConsumablesStockReport()
+        {
+            long id = NewItem("HC-J26-1", NewCatalog("报表耗材"));
+            long user = User("孙七", Dept("报表部"));
+            string deal = UserID.ToString();
+            change.Action(id.ToString(), "6001", "2026-01-20", deal, "", "3", "0", "");
+            change.Action(id.ToString(), "6001", "2026-02-01", deal, "", "5", "0", "");
+            change.Action(id.ToString(), "6002", "2026-02-02", deal, "", "4", user.ToString());
+            change.Action(id.ToString(), "6009", "2026-03-01", deal, "", "1");
 
             DataRow feb = items.ConsumablesList("2026-02-01", "2026-02-28").Rows.Cast<DataRow>().Single(x => (long)x["ID"] == id);
             Assert.Equal(5.0, feb["InAmount"]);
             Assert.Equal(4.0, feb["OutAmount"]);
-            Assert.Equal(10.0, feb["NowAmount"]);
+            Assert.Equal(13.0, feb["NowAmount"]);
             DataRow all = items.ConsumablesList("", "").Rows.Cast<DataRow>().Single(x => (long)x["ID"] == id);
+            Assert.Equal(8.0, all["InAmount"]);
             Assert.Equal(5.0, all["OutAmount"]);
         }
 

@@ -53,21 +53,26 @@ namespace AssetLib.Tests
             Assert.Contains(inv.GetAssetsType().Rows.Cast<DataRow>(), r => (string)r["ParamValueName"] == "盘点类型");
         }
 
-        [Fact]
-        public void Job20And21_RecordResultsThenFinishOrDrop()
+        long OpenPlan(string name, out long first, out long second)
         {
-            long catalog = Catalog("盘点结果类");
-            long dept = Dept("结果部");
-            NewAsset("ZC-J20-1", catalog, dept);
-            NewAsset("ZC-J20-2", catalog, dept);
-            Exec("Insert Into System_ParamValue Values(" + NextID() + ",'1010201305','1','盘盈')");
-            Asset.Inventory inv = new Asset.Inventory();
-            Asset.InventoryDetail detail = new Asset.InventoryDetail();
-            long plan = long.Parse(inv.Add(dept.ToString(), "结果", false, -1));
-            DataTable details = detail.Query(" And A.InventoryID=" + plan);
-            Assert.Equal(2, details.Rows.Count);
-            long first = (long)details.Rows[0]["ID"], second = (long)details.Rows[1]["ID"];
+            long catalog = Catalog(name + "类");
+            long dept = Dept(name + "部");
+            NewAsset("ZC-" + name + "-1", catalog, dept);
+            NewAsset("ZC-" + name + "-2", catalog, dept);
+            long plan = long.Parse(new Asset.Inventory().Add(dept.ToString(), name, false, -1));
+            DataTable details = new Asset.InventoryDetail().Query(" And A.InventoryID=" + plan);
+            first = (long)details.Rows[1]["ID"];
+            second = (long)details.Rows[0]["ID"];
+            return plan;
+        }
 
+        [Fact]
+        public void Job20_RecordStocktakeResults()
+        {
+            long first, second;
+            long plan = OpenPlan("盘点结果", out first, out second);
+            Exec("Insert Into System_ParamValue Values(" + NextID() + ",'1010201305','1','盘盈')");
+            Asset.InventoryDetail detail = new Asset.InventoryDetail();
             Assert.Equal("100", detail.Add(first, 1, 0, "已盘"));
             DataRow row = detail.Query(" And A.ID=" + first).Rows[0];
             Assert.Equal(1L, row["Status"]);
@@ -75,13 +80,28 @@ namespace AssetLib.Tests
             Assert.Equal(UserID, row["UserID"]);
             Assert.Equal("盘盈", row["ParamValueName"]);
             Assert.Equal("盘点结果类", row["CatalogName"]);
-            Assert.StartsWith("ZC-J20-", (string)row["AID"]);
+            Assert.Equal("ZC-盘点结果-1", row["AID"]);
+            Assert.Equal(0L, detail.Query(" And A.ID=" + second).Rows[0]["Status"]);
 
-            Assert.Equal("1", inv.Over(plan));
-            Assert.Equal(0L, inv.Query(" And A.ID=" + plan).Rows[0]["Status"]);
-            Assert.Equal(1L, inv.Query(" And A.ID=" + plan).Rows[0]["Count"]);
             Assert.Equal("100", detail.Delete(second));
-            Assert.Equal(1, detail.Query(" And A.InventoryID=" + plan).Rows.Count);
+            Assert.Equal(new[] { first }, detail.Query(" And A.InventoryID=" + plan).Rows.Cast<DataRow>().Select(r => (long)r["ID"]));
+            new Asset.Inventory().Del(plan);
+        }
+
+        [Fact]
+        public void Job21_FinishOrDropAStocktakePlan()
+        {
+            long first, second;
+            long plan = OpenPlan("盘点结束", out first, out second);
+            Asset.Inventory inv = new Asset.Inventory();
+            Asset.InventoryDetail detail = new Asset.InventoryDetail();
+            detail.Add(first, 1, 0, "");
+            Assert.Equal("1", inv.Over(plan));
+            DataRow open = inv.Query(" And A.ID=" + plan).Rows[0];
+            Assert.Equal(0L, open["Status"]);
+            Assert.Equal(1L, open["Count"]);
+            Assert.Equal(System.DBNull.Value, open["EndDate"]);
+            detail.Add(second, 1, 0, "");
             Assert.Equal("0", inv.Over(plan));
             DataRow done = inv.Query(" And A.ID=" + plan).Rows[0];
             Assert.Equal(1L, done["Status"]);
