@@ -349,7 +349,7 @@ namespace COSystemLib.TSql
             length = s.Parameters.Count > 0 && s.Parameters[0] is IntegerLiteral ? int.Parse(s.Parameters[0].Value) : -1;
             scale = s.Parameters.Count > 1 ? int.Parse(s.Parameters[1].Value) : -1;
             string name = s.SqlDataTypeOption.ToString().ToLowerInvariant();
-            if (scale < 0 && (name == "decimal" || name == "numeric")) scale = 0;
+            if (scale < 0 && name == "decimal") scale = 0;
             return name;
         }
 

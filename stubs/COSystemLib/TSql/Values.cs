@@ -49,7 +49,7 @@ namespace COSystemLib.TSql
             if (IsNull(v) || type == null) return IsNull(v) ? null : v;
             switch (type)
             {
-                case "bigint": case "int": case "smallint": case "tinyint": case "bit":
+                case "bigint": case "int": case "bit":
                     long l;
                     if (v is double) l = (long)Math.Truncate((double)v);
                     else if (v is string && ((string)v).Trim().Length == 0) l = 0;
@@ -57,15 +57,15 @@ namespace COSystemLib.TSql
                         throw new TSqlException("Conversion failed when converting the varchar value '" + v + "' to data type " + type + ".");
                     else l = Convert.ToInt64(v, Inv);
                     return type == "bit" ? (l != 0 ? 1L : 0L) : l;
-                case "decimal": case "numeric": case "money": case "float": case "real":
+                case "decimal": case "money":
                     double d;
                     if (v is string && !double.TryParse(((string)v).Trim(), NumberStyles.Float, Inv, out d))
                         throw new TSqlException("Error converting data type varchar to " + type + ".");
                     d = Convert.ToDouble(v, Inv);
                     if (type == "money") scale = 4;
-                    return scale >= 0 && type != "float" && type != "real" ? Math.Round(d, scale, MidpointRounding.AwayFromZero) : d;
-                case "datetime": case "smalldatetime": case "date":
-                    return ParseDate(Text(v)).ToString(type == "date" ? "yyyy-MM-dd" : DateFormat, Inv);
+                    return scale >= 0 ? Math.Round(d, scale, MidpointRounding.AwayFromZero) : d;
+                case "datetime":
+                    return ParseDate(Text(v)).ToString(DateFormat, Inv);
                 default:
                     string s = Text(v);
                     DateTime date;

@@ -47,15 +47,11 @@ namespace COSystemLib.TSql
             string sql;
             QuerySpecification spec = q as QuerySpecification;
             if (spec != null) sql = Spec(spec, null);
-            else if (q is BinaryQueryExpression)
+            else if (q is BinaryQueryExpression && ((BinaryQueryExpression)q).BinaryQueryExpressionType == BinaryQueryExpressionType.Union)
             {
                 BinaryQueryExpression b = (BinaryQueryExpression)q;
-                string op = b.BinaryQueryExpressionType == BinaryQueryExpressionType.Union ? "UNION"
-                    : b.BinaryQueryExpressionType == BinaryQueryExpressionType.Except ? "EXCEPT" : "INTERSECT";
-                sql = Member(b.FirstQueryExpression) + " " + op + (b.All ? " ALL " : " ") + Member(b.SecondQueryExpression);
+                sql = Member(b.FirstQueryExpression) + (b.All ? " UNION ALL " : " UNION ") + Member(b.SecondQueryExpression);
             }
-            else if (q is QueryParenthesisExpression)
-                sql = "SELECT * FROM (" + Query(((QueryParenthesisExpression)q).QueryExpression) + ")";
             else throw Unsupported(q);
             if (spec == null) sql += OrderBy(q.OrderByClause);
             return sql;
@@ -64,8 +60,8 @@ namespace COSystemLib.TSql
         string Member(QueryExpression q)
         {
             QuerySpecification s = q as QuerySpecification;
-            bool wrap = q is QueryParenthesisExpression || (s != null && (s.TopRowFilter != null || s.OrderByClause != null));
-            return wrap ? "SELECT * FROM (" + Query(q is QueryParenthesisExpression ? ((QueryParenthesisExpression)q).QueryExpression : q) + ")" : Query(q);
+            bool wrap = s != null && (s.TopRowFilter != null || s.OrderByClause != null);
+            return wrap ? "SELECT * FROM (" + Query(q) + ")" : Query(q);
         }
 
         /// <summary>SELECT; variables lists the targets of SELECT @a=... (written as plain columns)</summary>
@@ -101,7 +97,7 @@ namespace COSystemLib.TSql
             if (s.GroupByClause != null)
                 sql += " GROUP BY " + string.Join(", ", s.GroupByClause.GroupingSpecifications.Select(g =>
                     g is ExpressionGroupingSpecification ? Expr(((ExpressionGroupingSpecification)g).Expression) : throw Unsupported(g)));
-            if (s.HavingClause != null) sql += " HAVING " + Bool(s.HavingClause.SearchCondition);
+            if (s.HavingClause != null) throw Unsupported(s.HavingClause);
             sql += OrderBy(s.OrderByClause);
             if (s.TopRowFilter != null)
             {
@@ -128,14 +124,10 @@ namespace COSystemLib.TSql
             if (t is QualifiedJoin)
             {
                 QualifiedJoin j = (QualifiedJoin)t;
-                string type = j.QualifiedJoinType == QualifiedJoinType.Inner ? "INNER" : j.QualifiedJoinType == QualifiedJoinType.LeftOuter ? "LEFT"
-                    : j.QualifiedJoinType == QualifiedJoinType.RightOuter ? "RIGHT" : "FULL";
+                if (j.QualifiedJoinType != QualifiedJoinType.Inner && j.QualifiedJoinType != QualifiedJoinType.LeftOuter) throw Unsupported(t);
+                string type = j.QualifiedJoinType == QualifiedJoinType.Inner ? "INNER" : "LEFT";
                 return TableRef(j.FirstTableReference) + " " + type + " JOIN " + TableRef(j.SecondTableReference) + " ON " + Bool(j.SearchCondition);
             }
-            if (t is UnqualifiedJoin && ((UnqualifiedJoin)t).UnqualifiedJoinType == UnqualifiedJoinType.CrossJoin)
-                return TableRef(((UnqualifiedJoin)t).FirstTableReference) + " CROSS JOIN " + TableRef(((UnqualifiedJoin)t).SecondTableReference);
-            if (t is JoinParenthesisTableReference)
-                return "(" + TableRef(((JoinParenthesisTableReference)t).Join) + ")";
             if (t is QueryDerivedTable)
             {
                 QueryDerivedTable d = (QueryDerivedTable)t;
@@ -161,7 +153,7 @@ namespace COSystemLib.TSql
 
         public string Expr(ScalarExpression e)
         {
-            if (e is IntegerLiteral || e is NumericLiteral || e is MoneyLiteral) return ((Literal)e).Value;
+            if (e is IntegerLiteral || e is NumericLiteral) return ((Literal)e).Value;
             if (e is StringLiteral) return "'" + ((StringLiteral)e).Value.Replace("'", "''") + "'";
             if (e is NullLiteral) return "NULL";
             if (e is VariableReference) return Param(scope.Get(((VariableReference)e).Name).Value);
@@ -183,8 +175,8 @@ namespace COSystemLib.TSql
             if (e is UnaryExpression)
             {
                 UnaryExpression u = (UnaryExpression)e;
-                if (u.UnaryExpressionType == UnaryExpressionType.BitwiseNot) throw Unsupported(e);
-                return (u.UnaryExpressionType == UnaryExpressionType.Negative ? "-" : "+") + Expr(u.Expression);
+                if (u.UnaryExpressionType != UnaryExpressionType.Negative) throw Unsupported(e);
+                return "-" + Expr(u.Expression);
             }
             if (e is BinaryExpression)
             {
@@ -196,7 +188,6 @@ namespace COSystemLib.TSql
                     case BinaryExpressionType.Subtract: return "(" + l + " - " + r + ")";
                     case BinaryExpressionType.Multiply: return "(" + l + " * " + r + ")";
                     case BinaryExpressionType.Divide: return "(" + l + " / " + r + ")";
-                    case BinaryExpressionType.Modulo: return "(" + l + " % " + r + ")";
                 }
                 throw Unsupported(e);
             }
@@ -248,9 +239,9 @@ namespace COSystemLib.TSql
                 case "dateadd":
                     string part = p[0] is IdentifierLiteral ? ((IdentifierLiteral)p[0]).Value
                         : p[0] is ColumnReferenceExpression ? ((ColumnReferenceExpression)p[0]).MultiPartIdentifier.Identifiers[0].Value : "";
-                    if (!part.Equals("month", StringComparison.OrdinalIgnoreCase) && !part.Equals("mm", StringComparison.OrdinalIgnoreCase)) throw Unsupported(f);
+                    if (!part.Equals("month", StringComparison.OrdinalIgnoreCase)) throw Unsupported(f);
                     return "tsql_" + name + "('month', " + Expr(p[1]) + ", " + Expr(p[2]) + ")";
-                case "count": case "sum": case "max": case "min": case "avg":
+                case "count": case "sum": case "max":
                     return name + "(" + (f.UniqueRowFilter == UniqueRowFilter.Distinct ? "DISTINCT " : "") + args + ")";
             }
             throw Unsupported(f);
@@ -295,17 +286,8 @@ namespace COSystemLib.TSql
                 return Expr(i.Expression) + (i.NotDefined ? " NOT IN (" : " IN (") + list + ")";
             }
             if (b is ExistsPredicate) return "EXISTS (" + Query(((ExistsPredicate)b).Subquery.QueryExpression) + ")";
-            if (b is LikePredicate && ((LikePredicate)b).EscapeExpression == null)
-            {
-                LikePredicate l = (LikePredicate)b;
-                return Expr(l.FirstExpression) + (l.NotDefined ? " NOT LIKE " : " LIKE ") + Expr(l.SecondExpression);
-            }
-            if (b is BooleanTernaryExpression)
-            {
-                BooleanTernaryExpression t = (BooleanTernaryExpression)b;
-                return Expr(t.FirstExpression) + (t.TernaryExpressionType == BooleanTernaryExpressionType.NotBetween ? " NOT BETWEEN " : " BETWEEN ")
-                    + Expr(t.SecondExpression) + " AND " + Expr(t.ThirdExpression);
-            }
+            if (b is LikePredicate && ((LikePredicate)b).EscapeExpression == null && !((LikePredicate)b).NotDefined)
+                return Expr(((LikePredicate)b).FirstExpression) + " LIKE " + Expr(((LikePredicate)b).SecondExpression);
             throw Unsupported(b);
         }
     }
