@@ -160,7 +160,7 @@ namespace COSystemLib.TSql
             else if (st is SetVariableStatement)
             {
                 SetVariableStatement s = (SetVariableStatement)st;
-                if (s.AssignmentKind != AssignmentKind.Equals || s.Expression == null) throw Unsupported(st);
+                if (s.AssignmentKind != AssignmentKind.Equals || s.Expression == null) throw Writer.Unsupported(st);
                 scope.Set(s.Variable.Name, Eval(s.Expression, scope));
             }
             else if (st is IfStatement)
@@ -186,7 +186,7 @@ namespace COSystemLib.TSql
             else if (st is ExecuteStatement)
             {
                 ExecutableStringList list = ((ExecuteStatement)st).ExecuteSpecification.ExecutableEntity as ExecutableStringList;
-                if (list == null) throw Unsupported(st);
+                if (list == null) throw Writer.Unsupported(st);
                 RunScript(string.Concat(list.Strings.Select(s => Convert.ToString(Eval(s, scope)))), null);
             }
             else if (st is SelectStatement) Select((SelectStatement)st, w, scope);
@@ -195,18 +195,13 @@ namespace COSystemLib.TSql
             else if (st is DeleteStatement)
             {
                 DeleteSpecification d = ((DeleteStatement)st).DeleteSpecification;
-                if (d.FromClause != null || d.TopRowFilter != null) throw Unsupported(st);
+                if (d.FromClause != null || d.TopRowFilter != null) throw Writer.Unsupported(st);
                 RowCount = NonQuery("DELETE FROM " + w.TableRef(d.Target) + (d.WhereClause != null ? " WHERE " + w.Bool(d.WhereClause.SearchCondition) : ""), w.Args);
             }
             else if (st is CreateTableStatement) CreateTable((CreateTableStatement)st, w);
             else if (st is DropTableStatement)
                 foreach (SchemaObjectName n in ((DropTableStatement)st).Objects) NonQuery("DROP TABLE " + Writer.Table(n), w.Args);
-            else throw Unsupported(st);
-        }
-
-        static Exception Unsupported(TSqlFragment f)
-        {
-            return new TSqlException("The SQL Server stand-in does not run " + f.GetType().Name + " (line " + f.StartLine + ")");
+            else throw Writer.Unsupported(st);
         }
 
         void Select(SelectStatement s, Writer w, Scope scope)
@@ -225,7 +220,7 @@ namespace COSystemLib.TSql
             if (s.Into != null)
             {
                 string name = s.Into.BaseIdentifier.Value;
-                RowCount = NonQuery("CREATE " + (name.StartsWith("#") ? "TEMP " : "") + "TABLE " + Writer.Table(s.Into) + " AS " + w.Query(s.QueryExpression), w.Args);
+                NonQuery("CREATE " + (name.StartsWith("#") ? "TEMP " : "") + "TABLE " + Writer.Table(s.Into) + " AS " + w.Query(s.QueryExpression), w.Args);
                 RowCount = (long)Select("SELECT count(*) FROM " + Writer.Table(s.Into), new List<object>()).Rows[0][0];
                 return;
             }
@@ -241,7 +236,7 @@ namespace COSystemLib.TSql
         void Insert(InsertSpecification ins, Writer w)
         {
             NamedTableReference t = ins.Target as NamedTableReference;
-            if (t == null) throw Unsupported(ins);
+            if (t == null) throw Writer.Unsupported(ins);
             string table = t.SchemaObject.BaseIdentifier.Value;
             List<string> cols = ins.Columns.Select(c => c.MultiPartIdentifier.Identifiers.Last().Value).ToList();
             if (cols.Count == 0)
@@ -258,7 +253,7 @@ namespace COSystemLib.TSql
                 sql += "VALUES " + string.Join(", ", ((ValuesInsertSource)ins.InsertSource).RowValues.Select(r => "(" + string.Join(", ", r.ColumnValues.Select(w.Expr)) + ")"));
             else if (ins.InsertSource is SelectInsertSource)
                 sql += w.Query(((SelectInsertSource)ins.InsertSource).Select);
-            else throw Unsupported(ins);
+            else throw Writer.Unsupported(ins);
             RowCount = NonQuery(sql, w.Args);
             if (RowCount > 0 && identities.ContainsKey(table))
                 Identity = (long)Select("SELECT last_insert_rowid()", new List<object>()).Rows[0][0];
@@ -267,12 +262,12 @@ namespace COSystemLib.TSql
         void Update(UpdateSpecification u, Writer w)
         {
             NamedTableReference t = u.Target as NamedTableReference;
-            if (t == null || u.TopRowFilter != null) throw Unsupported(u);
+            if (t == null || u.TopRowFilter != null) throw Writer.Unsupported(u);
             List<string> cols = new List<string>(), exprs = new List<string>();
             foreach (SetClause c in u.SetClauses)
             {
                 AssignmentSetClause a = c as AssignmentSetClause;
-                if (a == null || a.Variable != null || a.AssignmentKind != AssignmentKind.Equals) throw Unsupported(c);
+                if (a == null || a.Variable != null || a.AssignmentKind != AssignmentKind.Equals) throw Writer.Unsupported(c);
                 cols.Add(Writer.Q(a.Column.MultiPartIdentifier.Identifiers.Last().Value));
                 exprs.Add(w.Expr(a.NewValue));
             }
@@ -283,20 +278,15 @@ namespace COSystemLib.TSql
                 return;
             }
             // UPDATE T SET ... FROM T A LEFT JOIN B ON ...: run the SELECT, then update each row by its key
-            string name = t.SchemaObject.BaseIdentifier.Value, key = null;
-            foreach (NamedTableReference n in Named(u.FromClause.TableReferences))
-            {
-                string alias = n.Alias != null ? n.Alias.Value : null;
-                if (name.Equals(alias, StringComparison.OrdinalIgnoreCase) || (key == null && name.Equals(n.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase)))
-                {
-                    key = Writer.Q(alias ?? name);
-                    if (alias != null && name.Equals(alias, StringComparison.OrdinalIgnoreCase)) t = n;
-                }
-            }
-            if (key == null) throw Unsupported(u);
-            Result r = Select("SELECT " + key + ".rowid, " + string.Join(", ", exprs) + " FROM "
+            // the target is the FROM table with that alias, else the first with that name
+            string name = t.SchemaObject.BaseIdentifier.Value;
+            NamedTableReference[] named = Named(u.FromClause.TableReferences).ToArray();
+            NamedTableReference match = named.FirstOrDefault(n => n.Alias != null && name.Equals(n.Alias.Value, StringComparison.OrdinalIgnoreCase))
+                ?? named.FirstOrDefault(n => name.Equals(n.SchemaObject.BaseIdentifier.Value, StringComparison.OrdinalIgnoreCase));
+            if (match == null) throw Writer.Unsupported(u);
+            Result r = Select("SELECT " + Writer.Q(match.Alias != null ? match.Alias.Value : name) + ".rowid, " + string.Join(", ", exprs) + " FROM "
                 + string.Join(", ", u.FromClause.TableReferences.Select(w.TableRef)) + where, w.Args);
-            string update = "UPDATE " + Writer.Table(t.SchemaObject) + " SET " + string.Join(", ", cols.Select((c, i) => c + " = @p" + (i + 1))) + " WHERE rowid = @p0";
+            string update = "UPDATE " + Writer.Table(match.SchemaObject) + " SET " + string.Join(", ", cols.Select((c, i) => c + " = @p" + (i + 1))) + " WHERE rowid = @p0";
             foreach (object[] row in r.Rows) NonQuery(update, row.ToList());
             RowCount = r.Rows.Count;
         }
@@ -345,7 +335,7 @@ namespace COSystemLib.TSql
         public static string TypeName(DataTypeReference t, out int length, out int scale)
         {
             SqlDataTypeReference s = t as SqlDataTypeReference;
-            if (s == null) throw Unsupported(t);
+            if (s == null) throw Writer.Unsupported(t);
             length = s.Parameters.Count > 0 && s.Parameters[0] is IntegerLiteral ? int.Parse(s.Parameters[0].Value) : -1;
             scale = s.Parameters.Count > 1 ? int.Parse(s.Parameters[1].Value) : -1;
             string name = s.SqlDataTypeOption.ToString().ToLowerInvariant();

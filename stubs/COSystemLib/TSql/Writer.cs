@@ -35,7 +35,7 @@ namespace COSystemLib.TSql
             return (name.DatabaseIdentifier != null ? Q(name.DatabaseIdentifier.Value) + "." : "") + Q(name.BaseIdentifier.Value);
         }
 
-        static Exception Unsupported(TSqlFragment f)
+        internal static Exception Unsupported(TSqlFragment f)
         {
             return new TSqlException("The SQL Server stand-in does not run " + f.GetType().Name + " (line " + f.StartLine + ")");
         }
