@@ -63,7 +63,7 @@ namespace COSystemLib.TSql
             Values.Register();
             conn = new SqliteConnection("Data Source=:memory:");
             conn.Open();
-            NonQuery("ATTACH DATABASE ':memory:' AS " + BpmDatabase, new List<object>());
+            Plain("ATTACH DATABASE ':memory:' AS " + BpmDatabase);
             using (Stream s = typeof(Engine).Assembly.GetManifestResourceStream("OtherProducts.sql"))
                 RunScript(new StreamReader(s).ReadToEnd(), null);
         }
@@ -111,7 +111,11 @@ namespace COSystemLib.TSql
                 Scope scope = new Scope();
                 if (pl != null)
                     foreach (Base.Parameter p in pl.Parameters)
-                        scope.Declare(p.Name, new Variable { Value = Bindable(p.Value) });
+                    {
+                        // 指定了 SqlDbType 的参数按其类型转换, 如 SqlClient
+                        scope.Declare(p.Name, new Variable { Type = p.DbType == null ? null : p.DbType.ToString().ToLowerInvariant() });
+                        scope.Set(p.Name, Bindable(p.Value));
+                    }
                 ExecList(batch.Statements, scope);
             }
         }
@@ -381,9 +385,44 @@ namespace COSystemLib.TSql
             return cmd;
         }
 
+        /// <summary>执行一条修改语句; 出错时撤销它已做的修改, 如 SQL Server</summary>
         long NonQuery(string sql, List<object> args)
         {
-            using (SqliteCommand cmd = Command(sql, args)) return cmd.ExecuteNonQuery();
+            Plain("SAVEPOINT st");
+            try
+            {
+                long n;
+                using (SqliteCommand cmd = Command(sql, args)) n = cmd.ExecuteNonQuery();
+                ThrowFailed();
+                Plain("RELEASE st");
+                return n;
+            }
+            catch
+            {
+                Plain("ROLLBACK TO st");
+                Plain("RELEASE st");
+                throw;
+            }
+        }
+
+        void Plain(string sql)
+        {
+            using (SqliteCommand cmd = Command(sql, new List<object>())) cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>语句中的函数出错时记下的错误, 语句执行完后抛出</summary>
+        static Exception failed;
+
+        internal static void Fail(Exception e)
+        {
+            if (failed == null) failed = e;
+        }
+
+        static void ThrowFailed()
+        {
+            Exception e = failed;
+            failed = null;
+            if (e != null) throw e;
         }
 
         class Result
@@ -421,6 +460,7 @@ namespace COSystemLib.TSql
                     res.Rows.Add(row);
                 }
             }
+            ThrowFailed();
             return res;
         }
     }

@@ -92,11 +92,30 @@ namespace COSystemLib.TSql
         }
     }
 
+    /// <summary>T-SQL 的函数: 出错时不把异常抛过 SQLite (那会留下它的锁, 进程无法退出), 而是记下交给 Engine, 语句执行完后抛出</summary>
+    public abstract class TSqlFunction : SqliteFunction
+    {
+        public sealed override object Invoke(object[] a)
+        {
+            try
+            {
+                return Call(a);
+            }
+            catch (Exception e)
+            {
+                Engine.Fail(e);
+                return DBNull.Value;
+            }
+        }
+
+        protected abstract object Call(object[] a);
+    }
+
     /// <summary>T-SQL 的 +: 有一边是文字时连接, 否则相加</summary>
     [SqliteFunction(Name = "tsql_add", Arguments = 2, FuncType = FunctionType.Scalar)]
-    public class AddFunction : SqliteFunction
+    public class AddFunction : TSqlFunction
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             if (Values.IsNull(a[0]) || Values.IsNull(a[1])) return DBNull.Value;
             if (a[0] is string || a[1] is string)
@@ -108,18 +127,18 @@ namespace COSystemLib.TSql
 
     /// <summary>CONVERT(type(len,scale), x, style) 与 CAST</summary>
     [SqliteFunction(Name = "tsql_convert", Arguments = 5, FuncType = FunctionType.Scalar)]
-    public class ConvertFunction : SqliteFunction
+    public class ConvertFunction : TSqlFunction
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             return Values.Out(Values.ConvertTo(a[4], (string)a[0], Convert.ToInt32(a[1]), Convert.ToInt32(a[2]), Convert.ToInt32(a[3])));
         }
     }
 
     [SqliteFunction(Name = "tsql_getdate", Arguments = 0, FuncType = FunctionType.Scalar)]
-    public class GetDateFunction : SqliteFunction
+    public class GetDateFunction : TSqlFunction
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             return DateTime.Now.ToString(Values.DateFormat, CultureInfo.InvariantCulture);
         }
@@ -127,9 +146,9 @@ namespace COSystemLib.TSql
 
     /// <summary>DateDiff(Month, a, b)</summary>
     [SqliteFunction(Name = "tsql_datediff", Arguments = 3, FuncType = FunctionType.Scalar)]
-    public class DateDiffFunction : SqliteFunction
+    public class DateDiffFunction : TSqlFunction
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             if (Values.IsNull(a[1]) || Values.IsNull(a[2])) return DBNull.Value;
             DateTime x = Values.ParseDate(a[1].ToString()), y = Values.ParseDate(a[2].ToString());
@@ -139,9 +158,9 @@ namespace COSystemLib.TSql
 
     /// <summary>DateAdd(Month, n, d)</summary>
     [SqliteFunction(Name = "tsql_dateadd", Arguments = 3, FuncType = FunctionType.Scalar)]
-    public class DateAddFunction : SqliteFunction
+    public class DateAddFunction : TSqlFunction
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             if (Values.IsNull(a[1]) || Values.IsNull(a[2])) return DBNull.Value;
             return Values.ParseDate(a[2].ToString()).AddMonths(Convert.ToInt32(a[1])).ToString(Values.DateFormat, CultureInfo.InvariantCulture);
@@ -150,9 +169,9 @@ namespace COSystemLib.TSql
 
     /// <summary>Stand-in for the wider database's dbo.Wygl_Charge_GetAccountBook('yyyymmdd'): the accounting month yyyymm</summary>
     [SqliteFunction(Name = "tsql_accountbook", Arguments = 1, FuncType = FunctionType.Scalar)]
-    public class AccountBookFunction : SqliteFunction
+    public class AccountBookFunction : TSqlFunction
     {
-        public override object Invoke(object[] a)
+        protected override object Call(object[] a)
         {
             if (Values.IsNull(a[0])) return DBNull.Value;
             DateTime d = Values.ParseDate(a[0].ToString());
