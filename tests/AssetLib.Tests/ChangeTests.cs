@@ -107,6 +107,8 @@ namespace AssetLib.Tests
             c = change.QueryChange(" And A.ID=" + rec).Rows[0];
             Assert.Equal("一部", c["NowDepartmentName"]);
             Assert.Equal("重写", c["Remark"]);
+            Assert.Equal(-1, change.ActionUpdate(u2.ToString(), "", "1", "2026-03-04", null, UserID.ToString(), "坏编号", "", rec + "a", "五楼", "", 0));
+            Assert.Equal("三楼", Info(id)["Place"]);
         }
 
         [Fact]

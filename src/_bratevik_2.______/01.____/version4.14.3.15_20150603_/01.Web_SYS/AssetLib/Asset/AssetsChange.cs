@@ -67,9 +67,11 @@ namespace AssetLib.Asset
         {
 
             String strSql = " Select Max(OpDate) As OpDate \n From Assets_AssetsChange A \n";
+            ParameterList pl = new ParameterList();
             if (AssetsID != null)
             {
-                strSql += " Where AssetsID IN(" + AssetsID + ")";
+                strSql += " Where AssetsID IN(Select F1 From dbo.f_splitstr(@AssetsID,','))";
+                pl.addParameter("@AssetsID", AssetsID);
             }
             else
             {
@@ -77,13 +79,14 @@ namespace AssetLib.Asset
             }
             if (ID != null)
             {
-                strSql += " And ID Not IN(" + ID + ") ";
+                strSql += " And ID Not IN(Select F1 From dbo.f_splitstr(@ID,',')) ";
+                pl.addParameter("@ID", ID);
             }
 
             strSql += " Order By OpDate Desc  ";
 
             System.Data.DataTable dt = new System.Data.DataTable();
-            DataSource.Query(strSql, null, dt);
+            DataSource.Query(strSql, pl, dt);
             if (!dt.Rows[0][0].ToString().Equals(""))
             {
                 return COSystemLib.Base.PublicFuction.CNullToDate(dt.Rows[0][0]);
@@ -228,27 +231,26 @@ namespace AssetLib.Asset
 
             try
             {
-                NowUserID = NowUserID != null && !NowUserID.Equals("") ? NowUserID : "NULL";
-                NowDepID = NowDepID != null && !NowDepID.Equals("") ? NowDepID : "NULL";
-                CustodianID = CustodianID != null && !CustodianID.Equals("") ? CustodianID : "NULL";
-                string strSQL = " Declare @NowUserID\t\tbigint \n"
-                              + " Set @NowUserID=" + NowUserID + " \n"
-                              + " Declare @Place varchar(250) \n"
+                NowUserID = NowUserID != null && !NowUserID.Equals("") ? NowUserID : null;
+                NowDepID = NowDepID != null && !NowDepID.Equals("") ? NowDepID : null;
+                CustodianID = CustodianID != null && !CustodianID.Equals("") ? CustodianID : null;
+                DealUserID = DealUserID != null && !DealUserID.Equals("") ? DealUserID : null;
+                // 页面传入的编号与金额以参数传给语句
+                ParameterList pl = new ParameterList();
+                pl.addParameter("@NowUserID", SqlDbType.BigInt, 0, NowUserID);
+                pl.addParameter("@DealUserID", SqlDbType.BigInt, 0, DealUserID);
+                pl.addParameter("@NowDepID", SqlDbType.BigInt, 0, NowDepID);
+                pl.addParameter("@CustodianID", SqlDbType.BigInt, 0, CustodianID);
+                pl.addParameter("@ID", SqlDbType.BigInt, 0, id);
+                pl.addParameter("@AmendsSum", SqlDbType.Money, 0, AmendsSum != null && !AmendsSum.Equals(String.Empty) ? AmendsSum : "0");
+                string strSQL = " Declare @Place varchar(250) \n"
                               + " Set @Place = '" + (place ?? "").Replace("'", "''") + "' \n"
                               + "Declare @FileId bigint \n"
                               + " Set @FileId = "+FileId+" \n"
                               + " Declare @OpDate\t\t\tDateTime \n Set @OpDate='" + (OpDate ?? "").Replace("'", "''") + "' \n"
                               + " Declare @BackDate\t\t\tDateTime \n Set @BackDate='" + (BackDate ?? "").Replace("'", "''") + "' \n"
-                              + " Declare @DealUserID\t\tbigint \n Set @DealUserID=" + DealUserID + " \n"
                               + " Declare @Remark\t\t\tvarchar(200) \n set @Remark='" + COSystemLib.Base.PublicFuction.CStrToSqlStr(Remark) + "' \n"
                               + " Declare @UserID\t\t\tbigint \n Set @UserID=" + HttpContext.Current.Session["UserID"].ToString() + " \n"
-                              + " Declare @NowDepID bigint \n "
-                              + " Set @NowDepID=" + NowDepID + " \n"
-                              + " Declare @CustodianID bigint \n "
-                              + " Set @CustodianID=" + CustodianID + " \n"
-                              + " Declare @ID\t\t\t\tbigint \n Set @ID=" + id + " \n"
-                              + " Declare @AmendsSum money\t\t\t\t \n "
-                              + " Set @AmendsSum=" + (AmendsSum != null && !AmendsSum.Equals(String.Empty) ? AmendsSum : "0") + " \n"
                               + " Declare @NowDepartmentID Bigint \n Declare @AssetsID\tbigint \n Declare @SubjectCode\tvarchar(20) "
                               + "Select @AssetsID=AssetsID ,@SubjectCode=SubjectCode From Assets_AssetsChange Where ID=@ID \n"
                               + "if(@NowUserID>0)"
@@ -299,7 +301,7 @@ namespace AssetLib.Asset
                               + " \n ";
 
                 DataTable dt = new DataTable();
-                DataSource.Execute(strSQL, null);
+                if (DataSource.Execute(strSQL, pl).Code != 100) return -1;
             }
             catch
             {
@@ -492,7 +494,7 @@ namespace AssetLib.Asset
         /// <returns>删除状态</returns>
         public int Delete(String AssetsID)
         {
-            base.Parameters.addConditions("AND", "AssetsID=" + AssetsID);
+            base.Parameters.addConditions("AND", "AssetsID='" + (AssetsID ?? "").Replace("'", "''") + "'");
             return base.submit(COSystemLib.BusinessBase.OperatorType.Delete);
         }
         #endregion
@@ -552,7 +554,7 @@ namespace AssetLib.Asset
 
             if (Remark != null)
                 base.Parameters.addParameter("@Remark", Remark);
-            base.Parameters.addConditions("AND", "ID=" + Convert.ToString(id));
+            base.Parameters.addConditions("AND", "ID='" + (id ?? "").Replace("'", "''") + "'");
             return base.submit(COSystemLib.BusinessBase.OperatorType.Update, COSystemLib.BusinessBase.LoggerType.Add);
         }
         #endregion
