@@ -26,15 +26,21 @@ namespace AssetLib.Tests
             DataRow row = c.findItem(child.ToString()).Rows[0];
             Assert.Equal(2, c.getLayer(child.ToString()));
             Assert.Equal("|" + parent + "|", row["AncestorID"]);
-            Assert.Equal("电脑", row["AncestorName"]);
+            Assert.Equal("电子设备->电脑", row["AncestorName"]);
             row = c.findItem(grand.ToString()).Rows[0];
             Assert.Equal(3, c.getLayer(grand.ToString()));
             Assert.Equal("|" + parent + "|" + child + "|", row["AncestorID"]);
-            Assert.Equal("电脑->笔记本", row["AncestorName"]);
+            Assert.Equal("电子设备->电脑->笔记本", row["AncestorName"]);
             Assert.Equal(0L, c.Query(" And A.ID=" + child).Rows[0]["HasChild"]);
 
             Assert.Equal(1, c.update("C2", "台式电脑", null, null, null, child.ToString()));
             Assert.Equal("台式电脑", c.findItem(child.ToString()).Rows[0]["CatalogName"]);
+            Assert.Equal(1, c.update("G", "笔记本", parent.ToString(), null, null, grand.ToString()));
+            row = c.findItem(grand.ToString()).Rows[0];
+            Assert.Equal(parent, row["FatherID"]);
+            Assert.Equal(2, c.getLayer(grand.ToString()));
+            Assert.Equal("|" + parent + "|", row["AncestorID"]);
+            Assert.Equal("电子设备->笔记本", row["AncestorName"]);
             Assert.Equal(100, c.Edit(new Hashtable { { "Remark", "" }, { "OrderStr", "9" } }, child.ToString()).Code);
             Assert.Equal("9", c.findItem(child.ToString()).Rows[0]["OrderStr"]);
 

@@ -151,7 +151,7 @@ namespace AssetLib.Config
                 layerOp = (PublicFuction.CNullToInt(tmpTable.Rows[0]["Layer"])+1).ToString();
 
                 ancestor = PublicFuction.CNullToInt(tmpTable.Rows[0]["Layer"]) > 1 ? tmpTable.Rows[0]["AncestorID"].ToString() : "|";
-                ancestorName = PublicFuction.CNullToInt(tmpTable.Rows[0]["Layer"]) > 1 ? tmpTable.Rows[0]["AncestorName"].ToString() + "->" : "";
+                ancestorName = tmpTable.Rows[0]["AncestorName"].ToString() + "->";
 
                 ancestor = ancestor + tmpTable.Rows[0]["ID"].ToString() + "|";
                 ancestorName = ancestorName + CatalogName;  
@@ -247,6 +247,17 @@ namespace AssetLib.Config
                 Parameters.addParameter("@OrderID", OrderID);
             if (Remark != null)
                 Parameters.addParameter("@Remark", Remark);
+            if (FatherID != null)
+            {
+                // 按新的上级重算层次与祖先, 与 add 相同
+                bool top = FatherID.Equals("") || FatherID.Equals("0");
+                DataRow father = top ? null : findItem(FatherID).Rows[0];
+                int layer = top ? 0 : PublicFuction.CNullToInt(father["Layer"]);
+                Parameters.addParameter("@FatherID", top ? "0" : FatherID);
+                Parameters.addParameter("@AncestorID", top ? "|0|" : (layer > 1 ? father["AncestorID"].ToString() : "|") + father["ID"] + "|");
+                Parameters.addParameter("@AncestorName", (top ? "" : father["AncestorName"] + "->") + CatalogName);
+                Parameters.addParameter("@layer", (layer + 1).ToString());
+            }
             Parameters.addConditions("AND", "ID='" + Convert.ToString(id ?? "").Replace("'", "''") + "'");
             return this.submit(OperatorType.Edit, LoggerType.Assets);
         }

@@ -162,7 +162,7 @@ namespace AssetLib.Consumables
 				DataTable dtFather = findItem(FatherID);
 				intLayer = (COSystemLib.Base.PublicFuction.CNullToInt(dtFather.Rows[0]["Layer"])+1).ToString();
 				AncestorID = COSystemLib.Base.PublicFuction.CNullToInt(dtFather.Rows[0]["Layer"])>1?dtFather.Rows[0]["AncestorID"].ToString():"|";
-				AncestorName = COSystemLib.Base.PublicFuction.CNullToInt(dtFather.Rows[0]["Layer"])>1?dtFather.Rows[0]["AncestorName"].ToString()+"->":"";
+				AncestorName = dtFather.Rows[0]["AncestorName"].ToString()+"->";
 				AncestorID += dtFather.Rows[0]["ID"].ToString()+"|";	
 				AncestorName += CatalogName;
 				Parameters.addParameter("@FatherID",FatherID);
@@ -233,6 +233,16 @@ namespace AssetLib.Consumables
 			Parameters.addParameter("@CatalogName",CatalogName);	
 			if(OrderID!=null) Parameters.addParameter("@OrderID",OrderID);
 			if(Remark!=null) Parameters.addParameter("@Remark",Remark);
+			if(FatherID!=null)//--按新的上级重算层次与祖先, 与 add 相同
+			{
+				bool top = FatherID.Equals("") || FatherID.Equals("0");
+				DataRow father = top ? null : findItem(FatherID).Rows[0];
+				int layer = top ? 0 : COSystemLib.Base.PublicFuction.CNullToInt(father["Layer"]);
+				Parameters.addParameter("@FatherID", top ? "0" : FatherID);
+				Parameters.addParameter("@AncestorID", top ? "|0|" : (layer>1 ? father["AncestorID"].ToString() : "|") + father["ID"] + "|");
+				Parameters.addParameter("@AncestorName", (top ? "" : father["AncestorName"] + "->") + CatalogName);
+				Parameters.addParameter("@layer", (layer+1).ToString());
+			}
 			Parameters.addConditions("AND","ID="+SqlLong(id));
 			return submit(COSystemLib.BusinessBase.OperatorType.Update);
 		}
