@@ -43,7 +43,7 @@ namespace AssetLib.Tests
             DataRow row = catalogs.findItem(grand.ToString()).Rows[0];
             Assert.Equal(2, catalogs.getLayer(child.ToString()));
             Assert.Equal("|" + parent + "|" + child + "|", row["AncestorID"]);
-            Assert.Equal("纸张->复印纸", row["AncestorName"]);
+            Assert.Equal("办公耗材->纸张->复印纸", row["AncestorName"]);
             Assert.Equal(1, catalogs.update(null, "打印纸", null, "2", null, grand.ToString()));
             Assert.Equal("打印纸", catalogs.findItem(grand.ToString()).Rows[0]["CatalogName"]);
             Assert.True(catalogs.findAll() >= 3);
@@ -71,8 +71,11 @@ namespace AssetLib.Tests
             Assert.Equal(10.0, r["NowAmouts"]);
             Assert.Equal("登记耗材", r["ClassName"]);
 
-            Assert.Equal(1, items.update("HC-J23-1", "新耗材", catalog.ToString(), "", "", "20", "30", supplier.ToString(), "", "", "", "", "", "", "", id.ToString()));
+            long dept = Dept("耗材登记部"), manager = User("赵六", dept);
+            Assert.Equal(1, items.update("HC-J23-1", "新耗材", catalog.ToString(), "", "", "20", "30", supplier.ToString(), "", "", "", "", dept.ToString(), manager.ToString(), "", id.ToString()));
             r = Item(id);
+            Assert.Equal(dept, r["DepartmentID"]);
+            Assert.Equal("赵六", r["ManagerUserName"]);
             Assert.Equal(20.0, r["NowAmouts"]);
             Assert.Equal("文具公司", r["SupplierName"]);
             Assert.Equal(DBNull.Value, r["Spec"]);

@@ -199,7 +199,7 @@ Commit Transaction");
  Drop Table #AssetsInfo ";
             DataTable ds = new DataTable();
             COSystemLib.DataSource.Query(strQuery, null, ds);
-            return COSystemLib.Base.PublicFuction.CNullToInt(ds.Rows[0][0]);
+            return ds.Rows.Count > 0 ? COSystemLib.Base.PublicFuction.CNullToInt(ds.Rows[0][0]) : 0;
         }
 
       
@@ -256,6 +256,14 @@ Commit Transaction");
                 this.Parameters.addParameter("@Place", Place);
             else
                 this.Parameters.addParameter("@Place", null);
+            if (DepartmentID != null && !DepartmentID.Equals(""))
+                this.Parameters.addParameter("@DepartmentID", DepartmentID);
+            else
+                this.Parameters.addParameter("@DepartmentID", null);
+            if (ManagerUserID != null && !ManagerUserID.Equals(""))
+                this.Parameters.addParameter("@ManagerUserID", ManagerUserID);
+            else
+                this.Parameters.addParameter("@ManagerUserID", null);
             if (Remark != null)
                 this.Parameters.addParameter("@Remark", Remark);
             else
