@@ -167,7 +167,7 @@ namespace AssetLib.Tests
         {
             Asset.Asset a = new Asset.Asset();
             DataTable used = a.GetUsedAssetsTable();
-            Assert.Equal(new[] { 0L, 1L, 2L, 3L }, used.Rows.Cast<DataRow>().Select(r => (long)r["tb"]).OrderBy(x => x));
+            Assert.Equal(new[] { 0L, 1L, 2L, 3L, 4L }, used.Rows.Cast<DataRow>().Select(r => (long)r["tb"]).OrderBy(x => x));
             Exec("Delete BPMDB..sysobjects Where name='BPM_固定资产审批流程子表'");
             try
             {
@@ -178,10 +178,11 @@ namespace AssetLib.Tests
                 Exec("Insert Into BPMDB..sysobjects Values('BPM_固定资产审批流程子表','U')");
             }
 
-            Exec("Insert Into BPMDB..BPM_固定资产审批流程子表 Values(7001,'ZC-J12-001') Insert Into BPMDB..BPM_固定资产转移审批流程 Values(7002,'ZC-J12-002')");
-            Exec("Insert Into BPMDB..BPMInstTasks Values(7001,'SN-7001','Running') Insert Into BPMDB..BPMInstTasks Values(7002,'SN-7002','Finished')");
-            DataTable state = a.GetActionState("ZC-J12-001,ZC-J12-002");
-            Assert.Equal(1, state.Rows.Count);
+            Exec("Insert Into BPMDB..BPM_固定资产审批流程子表 Values(7001,'ZC-J12-001') Insert Into BPMDB..BPM_固定资产转移审批流程 Values(7002,'ZC-J12-002') Insert Into BPMDB..BPM_固定资产转移申请流程子表 Values(7003,'ZC-J12-003')");
+            Exec("Insert Into BPMDB..BPMInstTasks Values(7001,'SN-7001','Running') Insert Into BPMDB..BPMInstTasks Values(7002,'SN-7002','Finished') Insert Into BPMDB..BPMInstTasks Values(7003,'SN-7003','Running')");
+            DataTable state = a.GetActionState("ZC-J12-001,ZC-J12-002,ZC-J12-003");
+            Assert.Equal(2, state.Rows.Count);
+            Assert.Equal("ZC-J12-003", state.Rows[1]["AssetsID"]);
             Assert.Equal("ZC-J12-001", state.Rows[0]["AssetsID"]);
             Assert.Equal("SN-7001", state.Rows[0]["SerialNum"]);
             Assert.Equal(7001L, state.Rows[0]["TaskID"]);

@@ -175,7 +175,7 @@ Where 1=1 ";
             SQLStr += "IF exists (select 1 from " + ywdmPath + "..sysobjects where name = 'BPM_固定资产审批流程子表' and type = 'U')    set @union2='select 2 tb union '";
             SQLStr += "IF exists (select 1 from " + ywdmPath + "..sysobjects where name = 'BPM_固定资产转移审批流程' and type = 'U')    set @union3='select 3 tb union '";
             SQLStr += "IF exists (select 1 from " + ywdmPath + "..sysobjects where name = 'BPM_固定资产转移申请流程子表' and type = 'U')    set @union4='select 4 tb union '";
-            SQLStr += " SELECT @SQL='select * from ('+@union1+@union2+@union3+' select 0 tb) as TM'";
+            SQLStr += " SELECT @SQL='select * from ('+@union1+@union2+@union3+@union4+' select 0 tb) as TM'";
             SQLStr += " exec(@SQL) ";
             
             DataTable Result = new DataTable();
@@ -196,6 +196,9 @@ When A.Status='0' then '未使用'
 When A.Status='1' Then '使用中'
 When A.Status='2' Then '已报废'
 When A.Status='3' Then '已遗失'
+When A.Status='4' Then '已出售'
+When A.Status='5' Then '借用中'
+When A.Status='6' Then '已抵押'
 Else '未使用' 
 End As StatusName "+ 
 				@" , D.DepartmentName As DepartmentName, U.UserName As DealUserName,U1.UserName As ManagerUserName,B.CatalogName As ClassName
@@ -477,7 +480,7 @@ Where 1=1 ";
             SQLStr += "IF exists (select 1 from " + ywdmPath + "..sysobjects where name = 'BPM_固定资产转移申请流程子表' and type = 'U')    set @union4='select TaskID, 设备编号 AssetsID from " + ywdmPath + "..BPM_固定资产转移申请流程子表 with(nolock) where 设备编号 in (" + AssetsIDList + ") union '";
 
 
-            SQLStr += " SELECT @SQL='select AssetsID,SerialNum,TM.TaskID from ('+@union1+@union2+@union3+' select '''' TaskID,'''' AssetsID) as TM , (select taskid, SerialNum from  " + ywdmPath + "..BPMInstTasks with(nolock) Where State=''Running'') BT Where TM.TaskID = BT.TaskID'";
+            SQLStr += " SELECT @SQL='select AssetsID,SerialNum,TM.TaskID from ('+@union1+@union2+@union3+@union4+' select '''' TaskID,'''' AssetsID) as TM , (select taskid, SerialNum from  " + ywdmPath + "..BPMInstTasks with(nolock) Where State=''Running'') BT Where TM.TaskID = BT.TaskID'";
             SQLStr += " exec(@SQL) ";
 
             DataTable Result = new DataTable();
