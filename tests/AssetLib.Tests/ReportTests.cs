@@ -41,6 +41,7 @@ namespace AssetLib.Tests
             DataTable log = dep.QueryLog(" And A.AccountMonth=202601");
             Assert.Equal(1, log.Rows.Count);
             Assert.Equal("操作员", log.Rows[0]["UserName"]);
+            Assert.Throws<Exception>(() => dep.DepreciateCalc(202613));
         }
 
         [Fact]

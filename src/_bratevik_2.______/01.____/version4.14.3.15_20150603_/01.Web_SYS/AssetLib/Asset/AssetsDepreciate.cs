@@ -71,14 +71,15 @@ namespace AssetLib.Asset
                 ParameterList pl = new ParameterList();
                 pl.addParameter("@AccountMonth", SqlDbType.VarChar, 20, AccountMonth.ToString());
                 pl.addParameter("@UserID", SqlDbType.VarChar, 20, System.Web.HttpContext.Current.Session["UserID"].ToString());
-                DataSource.RunProc("Asset_Asset_Depreciate", pl, dts);
+                ReturnCode rc = DataSource.RunProc("Asset_Asset_Depreciate", pl, dts);
                 pl.clareParameters();
-  
+                if (rc.Code != 100) throw new Exception(rc.Summary);
                 return dts;
             }
-            catch
+            catch (Exception e)
             {
-                return dts;
+                // 折旧未完成时让调用者知道
+                throw new Exception("折旧计算失败!" + e.Message, e);
             }
         }
         #endregion
