@@ -77,6 +77,7 @@ namespace COSystemLib.TSql
                 Engine e = current;
                 e.target = result;
                 e.captured = false;
+                failed = null;
                 try
                 {
                     work(e);
