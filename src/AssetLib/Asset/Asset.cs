@@ -751,7 +751,7 @@ Drop Table #AssetsInfo ";
                 this.Parameters.addParameter("@AssetOwnerName", null);
 
             this.Parameters.addParameter("@ManageCompanyId", ManageCompanyId);
-            this.Parameters.addConditions("AND", "ID=" + System.Convert.ToString(id));
+            this.Parameters.addConditions("AND", "ID=" + id);
             return this.submit(BusinessBase.OperatorType.Mod, BusinessBase.LoggerType.Common);
         }
         #endregion
@@ -760,7 +760,7 @@ Drop Table #AssetsInfo ";
         public int Update(string Place, string id)
         {
             this.Parameters.addParameter("@Place", Place);
-            this.Parameters.addConditions("AND", "ID=" + System.Convert.ToString(id));
+            this.Parameters.addConditions("AND", "ID=" + id);
             return this.submit(BusinessBase.OperatorType.Mod, BusinessBase.LoggerType.Common);
         }
         #endregion

@@ -106,8 +106,7 @@ namespace AssetLib.Asset
         /// <param name="ID">变动主键ID</param>
         public System.Data.DataTable QueryChangeDetail(long ID)
         {
-            string strSql = string.Empty;
-            strSql = " select A.Remark,convert(varchar(25),A.ActionDate,121) as ActionDate,convert(varchar(25),A.BackDate,23) as BackDate,B.AssetsID,B.AssetsName,U1.UserName as UserName,U2.UserName as OpUserName,D.AncestorName from Assets_AssetsChange A with (nolock) \n";
+            string strSql = " select A.Remark,convert(varchar(25),A.ActionDate,121) as ActionDate,convert(varchar(25),A.BackDate,23) as BackDate,B.AssetsID,B.AssetsName,U1.UserName as UserName,U2.UserName as OpUserName,D.AncestorName from Assets_AssetsChange A with (nolock) \n";
             strSql += "Left join Assets_AssetsInfo B with (nolock) on A.AssetsID=B.ID \n";
             strSql += "left join System_Users U1 with (nolock) on A.NowUserID=U1.UserID \n";
             strSql += "left join System_Users U2 with (nolock) on A.DealUserID=U2.UserID \n";
@@ -300,7 +299,6 @@ namespace AssetLib.Asset
                               +"\nEnd"
                               + " \n ";
 
-                DataTable dt = new DataTable();
                 if (DataSource.Execute(strSQL, pl).Code != 100) return -1;
             }
             catch
@@ -405,7 +403,6 @@ namespace AssetLib.Asset
                             + " \n ";
 
 
-                DataTable dt = new DataTable();
                 DataSource.Execute(strSQL, null);
             }
             catch

@@ -34,7 +34,7 @@ namespace AssetLib.Asset
             }
             qry += " Order By A.ID Desc ";
             DataTable dt = new DataTable();
-            DataSource.Query(qry, (ParameterList)null, dt);
+            DataSource.Query(qry, null, dt);
             return dt;
         }
         #endregion
@@ -94,7 +94,7 @@ namespace AssetLib.Asset
                 + "Else \n"
                 + "Select @flag as InventoryID";
             dt = new DataTable();
-            code = DataSource.Query(c, (ParameterList)null, dt);
+            code = DataSource.Query(c, null, dt);
             if (code.Code == 100) { return dt.Rows[0]["InventoryID"].ToString(); }
             else return code.Summary;
         }
@@ -161,7 +161,7 @@ namespace AssetLib.Asset
                 + "Else \n"
                 + "Select @flag as InventoryID";
             dt = new DataTable();
-            code = DataSource.Query(c, (ParameterList)null, dt);
+            code = DataSource.Query(c, null, dt);
             if (code.Code == 100) { return dt.Rows[0]["InventoryID"].ToString(); }
             else return code.Summary;
         }
@@ -179,7 +179,7 @@ namespace AssetLib.Asset
                         + "Update Assets_Inventory Set Status=1,EndDate='" + System.DateTime.Now + "' Where ID=@ID \n"
                         + "Select 0";
             DataTable dt = new DataTable();
-            DataSource.Query(sql, (ParameterList)null, dt);
+            DataSource.Query(sql, null, dt);
             
             return dt.Rows[0][0].ToString();
         }
@@ -199,7 +199,7 @@ namespace AssetLib.Asset
         {
             string sql = "select * from System_ParamValue where ParamTypeID='10102003'";
             DataTable dt = new DataTable();
-            DataSource.Query(sql, (ParameterList)null, dt);
+            DataSource.Query(sql, null, dt);
             return dt;
         }
         #endregion

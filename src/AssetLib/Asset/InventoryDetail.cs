@@ -34,7 +34,7 @@ namespace AssetLib.Asset
             }
             qry += " Order By A.ID Desc ";
             DataTable dt = new DataTable();
-            DataSource.Query(qry, (ParameterList)null, dt);
+            DataSource.Query(qry, null, dt);
             return dt;
         }
         #endregion

@@ -3,7 +3,6 @@ namespace AssetLib.Config
 	using System;
 	using System.Data;
 	using System.Data.SqlClient;
-	using AssetLib.Config;
 	using COSystemLib.Base;
 	using System.Collections;
 	using COSystemLib;
@@ -22,7 +21,6 @@ namespace AssetLib.Config
             // 绑定菜单树
         public void BandSelect(ListControl ddlTmp, string General)
         {
-            ArrayList MenuItemList = new ArrayList();
             DataTable dt = queryAll();
             COSystemLib.Business.Tree Tr = new COSystemLib.Business.Tree(dt);
 
@@ -111,21 +109,21 @@ namespace AssetLib.Config
             if (Condition != null) strSQL += Condition;
             strSQL += "ORDER BY A.Layer,A.OrderID ";
             DataTable dt = new DataTable();
-            DataSource.Query(strSQL, (ParameterList)null, dt);
+            DataSource.Query(strSQL, null, dt);
             return dt;
         }
         public DataTable queryAll()
         {
             string strSQL = " Select * from " + this.TableName + "   ORDER BY OrderStr ";
             DataTable dt = new DataTable();
-            DataSource.Query(strSQL, (ParameterList)null, dt);
+            DataSource.Query(strSQL, null, dt);
             return dt;
         }
         public int getLayer(string ID)
         {
             string strSQL = " SELECT ISNULL(Layer,0) AS Layer FROM " + this.TableName + " WHERE ID = '" + (ID ?? "").Replace("'", "''") + "'";
             DataTable dt = new DataTable();
-            DataSource.Query(strSQL, (ParameterList)null, dt);
+            DataSource.Query(strSQL, null, dt);
             if (dt != null && dt.Rows.Count > 0)
             {
                 return PublicFuction.CNullToInt((dt.Rows[0]).ItemArray[0]);
@@ -137,7 +135,7 @@ namespace AssetLib.Config
         {
             string strSQL = " SELECT * From " + this.TableName + "  Where ID = '" + (ID ?? "").Replace("'", "''") + "'";
             DataTable dt = new DataTable();
-            DataSource.Query(strSQL, (ParameterList)null, dt);
+            DataSource.Query(strSQL, null, dt);
             return dt;
          }
         public int add(string SimpleCode, string CatalogName, string FatherID, string OrderID, string Remark)
@@ -210,7 +208,7 @@ namespace AssetLib.Config
             }
             sql_t += "Select SCOPE_IDENTITY() \nCommit Transaction";
             DataTable dt = new DataTable();
-            rc = DataSource.Query(sql_t, (ParameterList)null, dt);
+            rc = DataSource.Query(sql_t, null, dt);
             if (rc.Code > 0)
             {
                 CourseID = PublicFuction.CNullToInt64(dt.Rows[0][0]);
@@ -258,7 +256,7 @@ namespace AssetLib.Config
                 Parameters.addParameter("@AncestorName", (top ? "" : father["AncestorName"] + "->") + CatalogName);
                 Parameters.addParameter("@layer", (layer + 1).ToString());
             }
-            Parameters.addConditions("AND", "ID='" + Convert.ToString(id ?? "").Replace("'", "''") + "'");
+            Parameters.addConditions("AND", "ID='" + (id ?? "").Replace("'", "''") + "'");
             return this.submit(OperatorType.Edit, LoggerType.Assets);
         }
         public ReturnCode Edit(System.Collections.Hashtable ht, string ID)

@@ -299,7 +299,6 @@ namespace AssetLib.Consumables
 							"	ActionUserID=@UserID,ActionDate=GetDate() "+
 							"	Where ID=@ID "+
 							" \n";
-				DataTable myTable=new DataTable();
                 COSystemLib.DataSource.Execute(sql, null);
                 return 100;
 			}
@@ -361,7 +360,6 @@ namespace AssetLib.Consumables
 							" End "+
 							" Delete Assets_ConsumablesChange Where ID=@ID "+
 							" \n";
-				DataTable myTable=new DataTable();
                 COSystemLib.DataSource.Execute(sql, null);
                 return 100;
 			}

@@ -32,7 +32,6 @@ namespace AssetLib.Consumables
 		/// <param name="General">第一记录加"请选择"选项</param>
 		public void BandSelect(ListControl ddlTmp,string General)
 		{
-			System.Collections.ArrayList  arry= new System.Collections.ArrayList();	
 			DataTable myTable=queryAll();
 			COSystemLib.Business.Tree tmpTree=new COSystemLib.Business.Tree(myTable);
 			for(int i=0;i<tmpTree.Root.Childs.Length;i++)				
