@@ -45,16 +45,16 @@ namespace AssetLib.Asset
         /// </summary>
         public string Add(string departmentID,string remark,bool ContainSubDep,int AssetesType)
         {
-            string a= string.Empty,b,c;
+            string firstDepartmentID= string.Empty,typeFilter,sql;
             DataTable dt;
             ReturnCode code;
-            if (!string.IsNullOrEmpty(departmentID)) a = departmentID.Split(',')[0];
-            b = AssetesType == -1 ? "" : "TypeID=" + AssetesType + " And";
+            if (!string.IsNullOrEmpty(departmentID)) firstDepartmentID = departmentID.Split(',')[0];
+            typeFilter = AssetesType == -1 ? "" : "TypeID=" + AssetesType + " And";
 
-            c = "Declare @departmentID varchar(16) \n"
+            sql = "Declare @departmentID varchar(16) \n"
                 + "Set @departmentID = '" + (departmentID ?? "").Replace("'", "''") + "' \n"
                 + "Declare @temp varchar(16) \n"
-                + "Set @temp='" + a.Replace("'", "''") + "' \n"
+                + "Set @temp='" + firstDepartmentID.Replace("'", "''") + "' \n"
                 + "Declare @AncestorID varchar(500) \n"
                 + "Declare @InventoryID bigint \n"
                 + "Declare @flag int \n"
@@ -70,12 +70,12 @@ namespace AssetLib.Asset
                 + "begin\n"
                 + "if(@departmentID='')\n"
                 + "begin \n"
-                + "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + b + " Status IN(0,1,5)) Set @flag=-2 \n"
+                + "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + typeFilter + " Status IN(0,1,5)) Set @flag=-2 \n"
                 + "end\n"
                 + "else \n"
                 + "begin \n"
-                + (ContainSubDep ? "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + b + "  Status IN(0,1,5) And ManageDepartmentID in(Select DepartmentID from System_Department where DepartmentID in(@temp) or AncestorID like '%|'+@temp+'|%'))  set @flag=-2 \n"
-                                : "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + b + " Status IN(0,1,5) And ManageDepartmentID in(Select DepartmentID from System_Department where DepartmentID in(@temp)))  set @flag=-2 \n")
+                + (ContainSubDep ? "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + typeFilter + "  Status IN(0,1,5) And ManageDepartmentID in(Select DepartmentID from System_Department where DepartmentID in(@temp) or AncestorID like '%|'+@temp+'|%'))  set @flag=-2 \n"
+                                : "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + typeFilter + " Status IN(0,1,5) And ManageDepartmentID in(Select DepartmentID from System_Department where DepartmentID in(@temp)))  set @flag=-2 \n")
                 //资产是否存在检查
                 + "end \n"
                 + "end \n"
@@ -84,17 +84,17 @@ namespace AssetLib.Asset
                 + "Select @InventoryID=@@IDENTITY \n"
                 + "If (@departmentID='') \n"
                 + "Insert Into Assets_InventoryDetail \n"
-                + "Select @InventoryID,ID,0,0,null,null,null,null,null From Assets_AssetsInfo Where " + b + " Status IN(0,1,5)\n"
+                + "Select @InventoryID,ID,0,0,null,null,null,null,null From Assets_AssetsInfo Where " + typeFilter + " Status IN(0,1,5)\n"
                 + "Else \n"
                 + "Insert Into Assets_InventoryDetail \n"
-                + "Select @InventoryID,ID,0,0,null,null,null,null,null From Assets_AssetsInfo Where " + b + " Status IN(0,1,5) And ManageDepartmentID in(\n"
+                + "Select @InventoryID,ID,0,0,null,null,null,null,null From Assets_AssetsInfo Where " + typeFilter + " Status IN(0,1,5) And ManageDepartmentID in(\n"
                 + (ContainSubDep ? "Select DepartmentID from System_Department where DepartmentID in(@temp) or AncestorID like '%|'+@temp+'|%')\n" : "Select DepartmentID from System_Department where DepartmentID in(@temp))\n")
                 + "Select @InventoryID as InventoryID \n"
                 + "End \n"
                 + "Else \n"
                 + "Select @flag as InventoryID";
             dt = new DataTable();
-            code = DataSource.Query(c, null, dt);
+            code = DataSource.Query(sql, null, dt);
             if (code.Code == 100) { return dt.Rows[0]["InventoryID"].ToString(); }
             else return code.Summary;
         }
@@ -103,10 +103,10 @@ namespace AssetLib.Asset
         /// </summary>
         public string AddForZT(string departmentID, string remark, bool ContainSubDep, string AssetesType)
         {
-            string a = string.Empty, b, c;
+            string firstDepartmentID = string.Empty, typeFilter, sql;
             DataTable dt;
             ReturnCode code;
-            if (!string.IsNullOrEmpty(departmentID)) a = departmentID.Split(',')[0];
+            if (!string.IsNullOrEmpty(departmentID)) firstDepartmentID = departmentID.Split(',')[0];
             if (!string.IsNullOrEmpty(AssetesType))
             {
                 System.Text.StringBuilder types = new System.Text.StringBuilder();
@@ -116,12 +116,12 @@ namespace AssetLib.Asset
                 }
                 AssetesType = types.ToString();
             }
-            b = string.IsNullOrEmpty(AssetesType) ? "" : "TypeID in(" + AssetesType + ") And";
+            typeFilter = string.IsNullOrEmpty(AssetesType) ? "" : "TypeID in(" + AssetesType + ") And";
 
-            c = "Declare @departmentID varchar(16) \n"
+            sql = "Declare @departmentID varchar(16) \n"
                 + "Set @departmentID = '" + (departmentID ?? "").Replace("'", "''") + "' \n"
                 + "Declare @temp varchar(16) \n"
-                + "Set @temp='" + a.Replace("'", "''") + "' \n"
+                + "Set @temp='" + firstDepartmentID.Replace("'", "''") + "' \n"
                 + "Declare @AncestorID varchar(500) \n"
                 + "Declare @InventoryID bigint \n"
                 + "Declare @flag int \n"
@@ -137,12 +137,12 @@ namespace AssetLib.Asset
                 + "begin\n"
                 + "if(@departmentID='')\n"
                 + "begin \n"
-                + "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + b + " Status IN(0,1,5)) Set @flag=-2 \n"
+                + "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + typeFilter + " Status IN(0,1,5)) Set @flag=-2 \n"
                 + "end\n"
                 + "else \n"
                 + "begin \n"
-                + (ContainSubDep ? "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + b + "  Status IN(0,1,5) And ManageDepartmentID in(Select DepartmentID from System_Department where DepartmentID in(@temp) or AncestorID like '%|'+@temp+'|%'))  set @flag=-2 \n"
-                                : "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + b + " Status IN(0,1,5) And ManageDepartmentID in(Select DepartmentID from System_Department where DepartmentID in(@temp)))  set @flag=-2 \n")
+                + (ContainSubDep ? "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + typeFilter + "  Status IN(0,1,5) And ManageDepartmentID in(Select DepartmentID from System_Department where DepartmentID in(@temp) or AncestorID like '%|'+@temp+'|%'))  set @flag=-2 \n"
+                                : "If not exists(Select top 1 1 From Assets_AssetsInfo Where " + typeFilter + " Status IN(0,1,5) And ManageDepartmentID in(Select DepartmentID from System_Department where DepartmentID in(@temp)))  set @flag=-2 \n")
                 //资产是否存在检查
                 + "end \n"
                 + "end \n"
@@ -151,17 +151,17 @@ namespace AssetLib.Asset
                 + "Select @InventoryID=@@IDENTITY \n"
                 + "If (@departmentID='') \n"
                 + "Insert Into Assets_InventoryDetail \n"
-                + "Select @InventoryID,ID,0,0,null,null,null,null,null From Assets_AssetsInfo Where " + b + " Status IN(0,1,5)\n"
+                + "Select @InventoryID,ID,0,0,null,null,null,null,null From Assets_AssetsInfo Where " + typeFilter + " Status IN(0,1,5)\n"
                 + "Else \n"
                 + "Insert Into Assets_InventoryDetail \n"
-                + "Select @InventoryID,ID,0,0,null,null,null,null,null From Assets_AssetsInfo Where " + b + " Status IN(0,1,5) And ManageDepartmentID in(\n"
+                + "Select @InventoryID,ID,0,0,null,null,null,null,null From Assets_AssetsInfo Where " + typeFilter + " Status IN(0,1,5) And ManageDepartmentID in(\n"
                 + (ContainSubDep ? "Select DepartmentID from System_Department where DepartmentID in(@temp) or AncestorID like '%|'+@temp+'|%')\n" : "Select DepartmentID from System_Department where DepartmentID in(@temp))\n")
                 + "Select @InventoryID as InventoryID \n"
                 + "End \n"
                 + "Else \n"
                 + "Select @flag as InventoryID";
             dt = new DataTable();
-            code = DataSource.Query(c, null, dt);
+            code = DataSource.Query(sql, null, dt);
             if (code.Code == 100) { return dt.Rows[0]["InventoryID"].ToString(); }
             else return code.Summary;
         }

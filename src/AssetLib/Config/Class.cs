@@ -140,13 +140,13 @@ namespace AssetLib.Config
          }
         public int add(string SimpleCode, string CatalogName, string FatherID, string OrderID, string Remark)
         {
-            string layerOp;
+            string layer;
             string ancestor;
             string ancestorName;
             if ((FatherID != null && !FatherID.Equals("")) && !FatherID.Equals("0"))
             {
                 DataTable tmpTable= findItem(FatherID);
-                layerOp = (PublicFuction.CNullToInt(tmpTable.Rows[0]["Layer"])+1).ToString();
+                layer = (PublicFuction.CNullToInt(tmpTable.Rows[0]["Layer"])+1).ToString();
 
                 ancestor = PublicFuction.CNullToInt(tmpTable.Rows[0]["Layer"]) > 1 ? tmpTable.Rows[0]["AncestorID"].ToString() : "|";
                 ancestorName = tmpTable.Rows[0]["AncestorName"].ToString() + "->";
@@ -160,7 +160,7 @@ namespace AssetLib.Config
             }
             else
             {
-                layerOp = "1";
+                layer = "1";
                 ancestor = "|0|";
                 ancestorName = CatalogName;
 
@@ -178,40 +178,40 @@ namespace AssetLib.Config
             if (Remark != null)
                 Parameters.addParameter("@Remark", Remark);
            
-            Parameters.addParameter("@layer", layerOp);
+            Parameters.addParameter("@layer", layer);
              
             return this.submit(OperatorType.Add, LoggerType.Assets);
         }
-        public ReturnCode Add(System.Collections.Hashtable ht, out long CourseID)
+        public ReturnCode Add(System.Collections.Hashtable ht, out long ID)
         {
             ReturnCode rc = new ReturnCode();
-            CourseID = 0;
-            System.Text.StringBuilder caddName = new System.Text.StringBuilder();
-            System.Text.StringBuilder cvalueName = new System.Text.StringBuilder();
-            string sql_t = "Begin Transaction \nInsert Into Assets_AssetsCatalog\n(";
-            System.Collections.IDictionaryEnumerator IM = ht.GetEnumerator();
-            while (IM.MoveNext())
+            ID = 0;
+            System.Text.StringBuilder strField = new System.Text.StringBuilder();
+            System.Text.StringBuilder strValue = new System.Text.StringBuilder();
+            string strSQL = "Begin Transaction \nInsert Into Assets_AssetsCatalog\n(";
+            System.Collections.IDictionaryEnumerator myEnumerator = ht.GetEnumerator();
+            while (myEnumerator.MoveNext())
             {
-                caddName.Append("[" + PublicFuction.CStrToSqlStr(IM.Key.ToString()) + "],");
-                if (!IM.Value.ToString().Equals(""))
+                strField.Append("[" + PublicFuction.CStrToSqlStr(myEnumerator.Key.ToString()) + "],");
+                if (!myEnumerator.Value.ToString().Equals(""))
                 {
-                    cvalueName.Append("'" + PublicFuction.CStrToSqlStr(IM.Value.ToString()) + "',");
+                    strValue.Append("'" + PublicFuction.CStrToSqlStr(myEnumerator.Value.ToString()) + "',");
                 }
                 else
                 {
-                    cvalueName.Append("NULL,");
+                    strValue.Append("NULL,");
                 }
             }
-            if (!caddName.ToString().Equals(""))
+            if (!strField.ToString().Equals(""))
             {
-                sql_t = sql_t + caddName.ToString().Substring(0, caddName.ToString().Length - 1) + "\n)Values(\n" + cvalueName.ToString().Substring(0, cvalueName.ToString().Length - 1) + ")\n";
+                strSQL = strSQL + strField.ToString().Substring(0, strField.ToString().Length - 1) + "\n)Values(\n" + strValue.ToString().Substring(0, strValue.ToString().Length - 1) + ")\n";
             }
-            sql_t += "Select SCOPE_IDENTITY() \nCommit Transaction";
+            strSQL += "Select SCOPE_IDENTITY() \nCommit Transaction";
             DataTable dt = new DataTable();
-            rc = DataSource.Query(sql_t, null, dt);
+            rc = DataSource.Query(strSQL, null, dt);
             if (rc.Code > 0)
             {
-                CourseID = PublicFuction.CNullToInt64(dt.Rows[0][0]);
+                ID = PublicFuction.CNullToInt64(dt.Rows[0][0]);
             }
             return rc;
         }
@@ -261,27 +261,27 @@ namespace AssetLib.Config
         }
         public ReturnCode Edit(System.Collections.Hashtable ht, string ID)
         {
-            System.Text.StringBuilder caddName = new System.Text.StringBuilder();
-            string sql_t = "Begin Transaction \nUpdate Assets_AssetsCatalog Set ";
-            System.Collections.IDictionaryEnumerator IM = ht.GetEnumerator();
-            while (IM.MoveNext())
+            System.Text.StringBuilder strSet = new System.Text.StringBuilder();
+            string strSQL = "Begin Transaction \nUpdate Assets_AssetsCatalog Set ";
+            System.Collections.IDictionaryEnumerator myEnumerator = ht.GetEnumerator();
+            while (myEnumerator.MoveNext())
             {
-                caddName.Append("\n [" + IM.Key.ToString() + "]=");
-                if (!IM.Value.ToString().Trim().Equals(""))
+                strSet.Append("\n [" + myEnumerator.Key.ToString() + "]=");
+                if (!myEnumerator.Value.ToString().Trim().Equals(""))
                 {
-                    caddName.Append("'" + IM.Value.ToString().Replace("'", "''") + "',");
+                    strSet.Append("'" + myEnumerator.Value.ToString().Replace("'", "''") + "',");
                 }
                 else
                 {
-                    caddName.Append("Null,");
+                    strSet.Append("Null,");
                 }
             }
-            if (!caddName.ToString().Equals(""))
+            if (!strSet.ToString().Equals(""))
             {
-                sql_t = sql_t + caddName.ToString().Substring(0, caddName.ToString().Length - 1) + " \n Where ID='" + (ID ?? "").Replace("'", "''") + "' \n";
+                strSQL = strSQL + strSet.ToString().Substring(0, strSet.ToString().Length - 1) + " \n Where ID='" + (ID ?? "").Replace("'", "''") + "' \n";
             }
-            sql_t += "Commit Transaction";
-            ReturnCode rc = DataSource.Execute(sql_t);
+            strSQL += "Commit Transaction";
+            ReturnCode rc = DataSource.Execute(strSQL);
             return rc;
         }
 	}

@@ -128,33 +128,33 @@ namespace AssetLib.Consumables
         {
             ID = 0;
             Base.ReturnCode ReturnValue = new Base.ReturnCode();
+            StringBuilder strField = new StringBuilder();
             StringBuilder strValue = new StringBuilder();
-            StringBuilder strValue2 = new StringBuilder();
-            StringBuilder strValue3 = new StringBuilder();
-            strValue3.Append(@"Begin Transaction 
+            StringBuilder strSql = new StringBuilder();
+            strSql.Append(@"Begin Transaction 
 Insert Into Assets_ConsumablesInfo
 (");
             IDictionaryEnumerator it = ht.GetEnumerator();
             while (it.MoveNext())
             {
-                strValue.Append("[" + Base.PublicFuction.CStrToSqlStr(it.Key.ToString()) + "],");
+                strField.Append("[" + Base.PublicFuction.CStrToSqlStr(it.Key.ToString()) + "],");
                 if (it.Value != null && !it.Value.ToString().Equals(""))
                 {
-                    strValue2.Append("'" + Base.PublicFuction.CStrToSqlStr(it.Value.ToString()) + "',");
+                    strValue.Append("'" + Base.PublicFuction.CStrToSqlStr(it.Value.ToString()) + "',");
                 }
                 else
                 {
-                    strValue2.Append("NULL" + ",");
+                    strValue.Append("NULL,");
                 }
             }
-            if (!strValue.ToString().Equals(""))
+            if (!strField.ToString().Equals(""))
             {
-                strValue3.Append(strValue.ToString().Substring(0, strValue.ToString().Length - 1) + "\n)Values(\n" + strValue2.ToString().Substring(0, strValue2.ToString().Length - 1) + ")\n");
+                strSql.Append(strField.ToString().Substring(0, strField.ToString().Length - 1) + "\n)Values(\n" + strValue.ToString().Substring(0, strValue.ToString().Length - 1) + ")\n");
             }
-            strValue3.Append(@" Select SCOPE_IDENTITY()
+            strSql.Append(@" Select SCOPE_IDENTITY()
 Commit Transaction");
             DataTable dt = new DataTable();
-            ReturnValue = COSystemLib.DataSource.Query(strValue3.ToString(), null, dt);
+            ReturnValue = COSystemLib.DataSource.Query(strSql.ToString(), null, dt);
             if (dt.Rows.Count > 0)
             {
                 ID = Base.PublicFuction.CNullToInt64(dt.Rows[0][0]);
