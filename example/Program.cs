@@ -8,7 +8,7 @@ using COSystemLib;
 
 namespace AssetLib.Example
 {
-    /// <summary>Does a page's part: a context with UserID in the Session, then a few jobs on data it makes itself.</summary>
+    /// <summary>Does a page's part: a context with UserID in the Session, then a few of the library's calls on data it makes itself.</summary>
     public static class Program
     {
         static void Install(string sql)

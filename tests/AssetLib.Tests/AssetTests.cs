@@ -8,11 +8,11 @@ namespace AssetLib.Tests
     public class AssetTests : DbTest
     {
         [Fact]
-        public void Job3_RegisterAnAsset()
+        public void RegisterAnAsset()
         {
             Asset.Asset a = new Asset.Asset();
-            long id = NewAsset("ZC-J3-000", Catalog("登记类"), Dept("登记部"));
-            Assert.Equal(id, a.Query(" And A.AssetsID='ZC-J3-000'").Rows[0]["ID"]);
+            long id = NewAsset("ZC-REG-000", Catalog("登记类"), Dept("登记部"));
+            Assert.Equal(id, a.Query(" And A.AssetsID='ZC-REG-000'").Rows[0]["ID"]);
             long other;
             Assert.Equal(100, a.Add(new Hashtable { { "AssetsName", "打印机" }, { "Remark", "" }, { "FinanceDate", "2026-04-08" } }, out other).Code);
             DataRow r = a.Query(" And A.ID=" + other).Rows[0];
@@ -22,25 +22,25 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job4_FindAndListAssets()
+        public void FindAndListAssets()
         {
             long catalog = Catalog("办公设备");
             long dept = Dept("行政部");
             Asset.Asset a = new Asset.Asset();
-            long id = NewAsset("ZC-J3-001", catalog, dept);
+            long id = NewAsset("ZC-REG-001", catalog, dept);
 
-            DataTable dt = a.QueryAssets(" And A.AssetsID='ZC-J3-001'");
+            DataTable dt = a.QueryAssets(" And A.AssetsID='ZC-REG-001'");
             Assert.Equal(1, dt.Rows.Count);
             Assert.Equal(id, dt.Rows[0]["ID"]);
             Assert.Equal("办公设备", dt.Rows[0]["ClassName"]);
             Assert.Equal("未使用", dt.Rows[0]["StatusName"]);
-            Assert.Equal("资产ZC-J3-001", a.Query(" And A.ID=" + id).Rows[0]["AssetsName"]);
+            Assert.Equal("资产ZC-REG-001", a.Query(" And A.ID=" + id).Rows[0]["AssetsName"]);
             Assert.Equal("未使用", a.MyAssets(" And A.ID=" + id).Rows[0]["StatusName"]);
             Assert.Equal("办公设备", a.QueryAssets2(" And A.ID=" + id).Rows[0]["ClassName"]);
             Assert.Equal(1, a.QueryAssets(" And A.ID=" + id, id).Rows.Count);
             Assert.Equal(id, a.QueryDepartmentAsset(dept.ToString(), "").Rows[0]["ID"]);
             DataTable list = a.GetAssetByIdList(new[] { id.ToString(), "x" });
-            Assert.Equal("ZC-J3-001", list.Rows[0]["AssetsID"]);
+            Assert.Equal("ZC-REG-001", list.Rows[0]["AssetsID"]);
             Assert.Equal(0, a.QueryAssets(" And A.AssetsID='no-such-code'").Rows.Count);
             Assert.Equal(0, a.GetAssetByIdList(new[] { "x" }).Rows.Count);
 
@@ -57,14 +57,14 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job5_EditAsset()
+        public void EditAsset()
         {
             long catalog = Catalog("编辑类");
-            long id = NewAsset("ZC-J5-001", catalog, Dept("编辑部"));
+            long id = NewAsset("ZC-EDIT-001", catalog, Dept("编辑部"));
             Asset.Asset a = new Asset.Asset();
-            Assert.Equal("1", Update(a, id, "ZC-J5-002", "", "", "", "二楼"));
+            Assert.Equal("1", Update(a, id, "ZC-EDIT-002", "", "", "", "二楼"));
             DataRow r = a.Query(" And A.ID=" + id).Rows[0];
-            Assert.Equal("ZC-J5-002", r["AssetsID"]);
+            Assert.Equal("ZC-EDIT-002", r["AssetsID"]);
             Assert.Equal("新名称", r["AssetsName"]);
             Assert.Equal(System.DBNull.Value, r["Spec"]);
             Assert.Equal(System.DBNull.Value, r["Brand"]);
@@ -84,11 +84,11 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job6_DeleteOnlyAssetsWithPurchaseRecordsAlone()
+        public void DeleteOnlyAssetsWithPurchaseRecordsAlone()
         {
             long catalog = Catalog("删除类");
             long dept = Dept("删除部");
-            long plain = NewAsset("ZC-J6-001", catalog, dept), bought = NewAsset("ZC-J6-002", catalog, dept), issued = NewAsset("ZC-J6-003", catalog, dept);
+            long plain = NewAsset("ZC-DEL-001", catalog, dept), bought = NewAsset("ZC-DEL-002", catalog, dept), issued = NewAsset("ZC-DEL-003", catalog, dept);
             Asset.Change c = new Asset.Change();
             Assert.Equal(1, c.add(bought.ToString(), "6001", "", "", "", "", "1", "2026-01-05", "", null));
             Assert.Equal(1, c.add(issued.ToString(), "6001", "", "", "", "", "1", "2026-01-05", "", null));
@@ -109,7 +109,7 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job7_AssetCodesFromTemplateAndUniqueness()
+        public void AssetCodesFromTemplateAndUniqueness()
         {
             long catalog = Catalog("编码类", "BM");
             long type = NextID();
@@ -118,22 +118,22 @@ namespace AssetLib.Tests
             Asset.Asset a = new Asset.Asset();
             Assert.Equal("BM-T9-D" + company + "-001", a.GetCode((int)catalog, (int)type, company.ToString(), "{CatalogID}-{TypeID}-{CompanyCode}-001"));
 
-            NewAsset("ZC-J7-001", catalog, company);
-            Assert.True(a.TestAssetID("ZC-J7-001", null));
-            Assert.False(a.TestAssetID("ZC-J7-001", "ZC-J7-001"));
-            Assert.False(a.TestAssetID("ZC-J7-999", ""));
-            Assert.True(a.TestAllAssetID("ZC-J7-001"));
-            Assert.False(a.TestAllAssetID("ZC-J7-BPM"));
-            Exec("Insert Into BPMDB..BPM_固定资产审批流程子表 Values(1, 'ZC-J7-BPM')");
-            Assert.True(a.TestAllAssetID("ZC-J7-BPM"));
+            NewAsset("ZC-CODE-001", catalog, company);
+            Assert.True(a.TestAssetID("ZC-CODE-001", null));
+            Assert.False(a.TestAssetID("ZC-CODE-001", "ZC-CODE-001"));
+            Assert.False(a.TestAssetID("ZC-CODE-999", ""));
+            Assert.True(a.TestAllAssetID("ZC-CODE-001"));
+            Assert.False(a.TestAllAssetID("ZC-CODE-BPM"));
+            Exec("Insert Into BPMDB..BPM_固定资产审批流程子表 Values(1, 'ZC-CODE-BPM')");
+            Assert.True(a.TestAllAssetID("ZC-CODE-BPM"));
         }
 
         [Fact]
-        public void Job9_CheckAndUncheck()
+        public void CheckAndUncheck()
         {
             long catalog = Catalog("盘点类");
             long dept = Dept("盘点部");
-            string ids = NewAsset("ZC-J9-001", catalog, dept) + "," + NewAsset("ZC-J9-002", catalog, dept);
+            string ids = NewAsset("ZC-CHK-001", catalog, dept) + "," + NewAsset("ZC-CHK-002", catalog, dept);
             Asset.Asset a = new Asset.Asset();
             Assert.Equal(2L, a.Check(ids).Rows[0]["RowNum"]);
             Assert.Equal(2, a.Query(" And A.ID In(" + ids + ") And A.IsCheck=1").Rows.Count);
@@ -143,7 +143,7 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job11_AccountMonthAndCompensation()
+        public void AccountMonthAndCompensation()
         {
             Asset.Asset a = new Asset.Asset();
             Assert.Equal(3, a.GetAccountMonth(System.DateTime.Today.AddMonths(-3)));
@@ -151,7 +151,7 @@ namespace AssetLib.Tests
 
             long catalog = Catalog("赔偿类");
             long dept = Dept("赔偿部");
-            long id = NewAsset("ZC-J11-001", catalog, dept);
+            long id = NewAsset("ZC-LOSE-001", catalog, dept);
             System.DateTime lose = new System.DateTime(2026, 6, 15);
             Assert.Equal(100, a.Edit(new Hashtable { { "FinanceDate", "2026-03-01" }, { "AmendsMonth", "12" } }, id).Code);
             Assert.Equal(202603L, Scalar("Select AccountMonth From Assets_AssetsInfo Where ID=" + id));
@@ -163,7 +163,7 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job12_WorkflowStateFromBpmDatabase()
+        public void WorkflowStateFromBpmDatabase()
         {
             Asset.Asset a = new Asset.Asset();
             DataTable used = a.GetUsedAssetsTable();
@@ -178,12 +178,12 @@ namespace AssetLib.Tests
                 Exec("Insert Into BPMDB..sysobjects Values('BPM_固定资产审批流程子表','U')");
             }
 
-            Exec("Insert Into BPMDB..BPM_固定资产审批流程子表 Values(7001,'ZC-J12-001') Insert Into BPMDB..BPM_固定资产转移审批流程 Values(7002,'ZC-J12-002') Insert Into BPMDB..BPM_固定资产转移申请流程子表 Values(7003,'ZC-J12-003')");
+            Exec("Insert Into BPMDB..BPM_固定资产审批流程子表 Values(7001,'ZC-BPM-001') Insert Into BPMDB..BPM_固定资产转移审批流程 Values(7002,'ZC-BPM-002') Insert Into BPMDB..BPM_固定资产转移申请流程子表 Values(7003,'ZC-BPM-003')");
             Exec("Insert Into BPMDB..BPMInstTasks Values(7001,'SN-7001','Running') Insert Into BPMDB..BPMInstTasks Values(7002,'SN-7002','Finished') Insert Into BPMDB..BPMInstTasks Values(7003,'SN-7003','Running')");
-            DataTable state = a.GetActionState("ZC-J12-001,ZC-J12-002,ZC-J12-003");
+            DataTable state = a.GetActionState("ZC-BPM-001,ZC-BPM-002,ZC-BPM-003");
             Assert.Equal(2, state.Rows.Count);
-            Assert.Equal("ZC-J12-003", state.Rows[1]["AssetsID"]);
-            Assert.Equal("ZC-J12-001", state.Rows[0]["AssetsID"]);
+            Assert.Equal("ZC-BPM-003", state.Rows[1]["AssetsID"]);
+            Assert.Equal("ZC-BPM-001", state.Rows[0]["AssetsID"]);
             Assert.Equal("SN-7001", state.Rows[0]["SerialNum"]);
             Assert.Equal(7001L, state.Rows[0]["TaskID"]);
         }

@@ -13,7 +13,7 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job1_CatalogTreeAddEditFindLayerCascadeDelete()
+        public void CatalogTreeAddEditFindLayerCascadeDelete()
         {
             Config.Class c = new Config.Class();
             Assert.Equal(1, c.add("P", "电子设备", "0", "1", null));
@@ -58,7 +58,7 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job2_CatalogDropDownIndentedByLayer()
+        public void CatalogDropDownIndentedByLayer()
         {
             Config.Class c = new Config.Class();
             c.add(null, "车辆", "0", "1", null);

@@ -36,9 +36,9 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job13_IssueAndTransferToAPerson()
+        public void IssueAndTransferToAPerson()
         {
-            long id = NewAsset("ZC-J13-1", catalog, d1);
+            long id = NewAsset("ZC-ISSUE-1", catalog, d1);
             Assert.Equal(100, Issue(id, u1).Code);
             DataRow r = Info(id);
             Assert.Equal("使用中", r["StatusName"]);
@@ -56,7 +56,7 @@ namespace AssetLib.Tests
             Assert.Equal(d1, rows.Rows[1]["OrgDepartmentID"]);
             Assert.Equal(d2, Info(id)["DepartmentID"]);
 
-            long borrowed = NewAsset("ZC-J13-2", catalog, d1);
+            long borrowed = NewAsset("ZC-ISSUE-2", catalog, d1);
             Assert.Equal(100, Issue(borrowed, u1, action: "6013").Code);
             Assert.Equal("借用中", Info(borrowed)["StatusName"]);
 
@@ -66,9 +66,9 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job14_ReturnScrapLoseSell()
+        public void ReturnScrapLoseSell()
         {
-            long id = NewAsset("ZC-J14-R", catalog, d1);
+            long id = NewAsset("ZC-ACT-R", catalog, d1);
             Issue(id, u1);
             Assert.Equal(100, change.Action(id.ToString(), "6004", "2026-02-02", UserID.ToString(), "归还", "", 0).Code);
             DataRow r = Info(id);
@@ -79,7 +79,7 @@ namespace AssetLib.Tests
             string[,] cases = { { "6009", "已报废" }, { "6008", "已遗失" }, { "6011", "已出售" }, { "6005", "使用中" } };
             for (int i = 0; i < cases.GetLength(0); i++)
             {
-                long other = NewAsset("ZC-J14-" + cases[i, 0], catalog, d1);
+                long other = NewAsset("ZC-ACT-" + cases[i, 0], catalog, d1);
                 Issue(other, u1);
                 Assert.Equal(100, change.Action(other.ToString(), cases[i, 0], "2026-02-03", UserID.ToString(), "", "120.5", 0).Code);
                 Assert.Equal(cases[i, 1], Info(other)["StatusName"]);
@@ -88,9 +88,9 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job15_EditAChangeRecord()
+        public void EditAChangeRecord()
         {
-            long id = NewAsset("ZC-J15-1", catalog, d1);
+            long id = NewAsset("ZC-UPD-1", catalog, d1);
             Issue(id, u1);
             long rec = LastChange(id);
             Assert.Equal(100, change.ActionUpdate(u2.ToString(), "", "1", "2026-03-01", null, UserID.ToString(), "改", "", rec.ToString(), "三楼", "", 0));
@@ -112,9 +112,9 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job16_CancelAChangeRecord()
+        public void CancelAChangeRecord()
         {
-            long id = NewAsset("ZC-J16-1", catalog, d1);
+            long id = NewAsset("ZC-CANCEL-1", catalog, d1);
             Issue(id, u1);
             Assert.Equal(100, change.ActionCancel(LastChange(id).ToString()));
             DataRow r = Info(id);
@@ -140,10 +140,10 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job17_ChangeHistory()
+        public void ChangeHistory()
         {
             Exec("If not exists(Select 1 From Wygl_Charge_SysSubject Where SubjectCode='6002') Insert Into Wygl_Charge_SysSubject Values('6002','领用')");
-            long id = NewAsset("ZC-J17-1", catalog, d1);
+            long id = NewAsset("ZC-HIST-1", catalog, d1);
             Issue(id, u1, "2026-02-01");
             long issue = LastChange(id);
             change.Action(id.ToString(), "6004", "2026-02-10", UserID.ToString(), "", "", 0);
@@ -156,31 +156,31 @@ namespace AssetLib.Tests
             Assert.Equal("操作员", rows.Rows[0]["DealUserName"]);
             Assert.Equal("张三", rows.Rows[1]["OrgUserName"]);
 
-            DataTable report = change.QueryChange(new Hashtable { { "@AssetsID", "ZC-J17-1" } });
+            DataTable report = change.QueryChange(new Hashtable { { "@AssetsID", "ZC-HIST-1" } });
             Assert.Equal(new[] { issue, back }, new[] { (long)report.Rows[0]["ID"], (long)report.Rows[1]["ID"] });
-            Assert.Equal("资产ZC-J17-1", report.Rows[0]["AssetsName"]);
-            Assert.Equal(1, change.QueryChange(new Hashtable { { "@AssetsID", "ZC-J17-1" }, { "@BeginDateStr", "2026-02-05" }, { "@EndDateStr", "" } }).Rows.Count);
-            Assert.Equal(1, change.QueryChange(new Hashtable { { "@AssetsID", "ZC-J17-1" }, { "@SubjectCode", "6002" } }).Rows.Count);
+            Assert.Equal("资产ZC-HIST-1", report.Rows[0]["AssetsName"]);
+            Assert.Equal(1, change.QueryChange(new Hashtable { { "@AssetsID", "ZC-HIST-1" }, { "@BeginDateStr", "2026-02-05" }, { "@EndDateStr", "" } }).Rows.Count);
+            Assert.Equal(1, change.QueryChange(new Hashtable { { "@AssetsID", "ZC-HIST-1" }, { "@SubjectCode", "6002" } }).Rows.Count);
 
             DataRow detail = change.QueryChangeDetail(issue).Rows[0];
-            Assert.Equal("ZC-J17-1", detail["AssetsID"]);
+            Assert.Equal("ZC-HIST-1", detail["AssetsID"]);
             Assert.Equal("张三", detail["UserName"]);
             Assert.Equal("一部", detail["AncestorName"]);
 
             Assert.Equal(new DateTime(2026, 2, 1), change.GetLastChangeDate(id.ToString(), back.ToString()));
-            Assert.Equal(DateTime.MinValue, change.GetLastChangeDate(NewAsset("ZC-J17-2", catalog, d1).ToString(), null));
+            Assert.Equal(DateTime.MinValue, change.GetLastChangeDate(NewAsset("ZC-HIST-2", catalog, d1).ToString(), null));
             Assert.Equal(1, change.add(id.ToString(), "6005", "", "", "", "", "", "2026-02-20", "", "入账"));
             Assert.Equal(new DateTime(2026, 2, 20), change.GetLastChangeDate(id.ToString(), null));
         }
 
         [Fact]
-        public void Job8_CopyAnAsset()
+        public void CopyAnAsset()
         {
-            long id = NewAsset("ZC-J8-1", catalog, d1);
+            long id = NewAsset("ZC-COPY-1", catalog, d1);
             Issue(id, u1);
-            Assert.Equal(100, asset.Copy("ZC-J8-2", id).Code);
-            DataRow copy = asset.QueryAssets(" And A.AssetsID='ZC-J8-2'").Rows[0];
-            Assert.Equal("资产ZC-J8-1", copy["AssetsName"]);
+            Assert.Equal(100, asset.Copy("ZC-COPY-2", id).Code);
+            DataRow copy = asset.QueryAssets(" And A.AssetsID='ZC-COPY-2'").Rows[0];
+            Assert.Equal("资产ZC-COPY-1", copy["AssetsName"]);
             Assert.Equal("变动类", copy["ClassName"]);
             Assert.Equal("未使用", copy["StatusName"]);
             Assert.Equal(DBNull.Value, copy["ManagerUserID"]);

@@ -37,7 +37,7 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job22_ConsumablesCatalogTree()
+        public void ConsumablesCatalogTree()
         {
             long parent = NewCatalog("办公耗材"), child = NewCatalog("纸张", parent), grand = NewCatalog("复印纸", child);
             DataRow row = catalogs.findItem(grand.ToString()).Rows[0];
@@ -61,18 +61,18 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job23_RegisterEditFindDeleteConsumables()
+        public void RegisterEditFindDeleteConsumables()
         {
             long catalog = NewCatalog("登记耗材");
             Exec("Insert Into CRM_PurveyCompany Values(" + NextID() + ",'文具公司')");
             long supplier = (long)Scalar("Select Max(ID) From CRM_PurveyCompany");
-            long id = NewItem("HC-J23-1", catalog);
+            long id = NewItem("HC-REG-1", catalog);
             DataRow r = Item(id);
             Assert.Equal(10.0, r["NowAmouts"]);
             Assert.Equal("登记耗材", r["ClassName"]);
 
             long dept = Dept("耗材登记部"), manager = User("赵六", dept);
-            Assert.Equal(1, items.update("HC-J23-1", "新耗材", catalog.ToString(), "", "", "20", "30", supplier.ToString(), "", "", "", "", dept.ToString(), manager.ToString(), "", id.ToString()));
+            Assert.Equal(1, items.update("HC-REG-1", "新耗材", catalog.ToString(), "", "", "20", "30", supplier.ToString(), "", "", "", "", dept.ToString(), manager.ToString(), "", id.ToString()));
             r = Item(id);
             Assert.Equal(dept, r["DepartmentID"]);
             Assert.Equal("赵六", r["ManagerUserName"]);
@@ -81,10 +81,10 @@ namespace AssetLib.Tests
             Assert.Equal(DBNull.Value, r["Spec"]);
             Assert.Equal(1, items.update("改名耗材", catalog.ToString(), "B5", "", "", "", "", "", null, id.ToString()));
             Assert.Equal("B5", Item(id)["Spec"]);
-            Assert.True(items.TestID("HC-J23-1", null));
-            Assert.False(items.TestID("HC-J23-1", "HC-J23-1"));
+            Assert.True(items.TestID("HC-REG-1", null));
+            Assert.False(items.TestID("HC-REG-1", "HC-REG-1"));
 
-            long moved = NewItem("HC-J23-2", catalog), scrapped = NewItem("HC-J23-3", catalog), plain = NewItem("HC-J23-4", catalog);
+            long moved = NewItem("HC-REG-2", catalog), scrapped = NewItem("HC-REG-3", catalog), plain = NewItem("HC-REG-4", catalog);
             new Consumables.Change().add(moved.ToString(), "6003", "", "", "", "", "1", "2026-01-06", "", null);
             Exec("Update Assets_ConsumablesInfo Set Status=2 Where ID=" + scrapped);
             Assert.Equal(0, items.delete("1) or (1=1"));
@@ -95,13 +95,13 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job24_StockInIssueAndScrap()
+        public void StockInIssueAndScrap()
         {
             long catalog = NewCatalog("库存耗材");
             long dept = Dept("耗材部"), user = User("王五", dept);
             long supplier = NextID();
             Exec("Insert Into CRM_PurveyCompany Values(" + supplier + ",'纸业公司')");
-            long id = NewItem("HC-J24-1", catalog);
+            long id = NewItem("HC-STOCK-1", catalog);
             string deal = UserID.ToString();
 
             Assert.Equal(100, change.Action(id.ToString(), "6001", "2026-02-01", deal, "入库", "5", "125", supplier.ToString()).Code);
@@ -121,9 +121,9 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job26_ConsumablesStockReport()
+        public void ConsumablesStockReport()
         {
-            long id = NewItem("HC-J26-1", NewCatalog("报表耗材"));
+            long id = NewItem("HC-RPT-1", NewCatalog("报表耗材"));
             long user = User("孙七", Dept("报表部"));
             string deal = UserID.ToString();
             change.Action(id.ToString(), "6001", "2026-01-20", deal, "", "3", "0", "");
@@ -141,11 +141,11 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job25_ConsumablesChangeRecords()
+        public void ConsumablesChangeRecords()
         {
             long catalog = NewCatalog("记录耗材");
             long dept = Dept("记录部"), user = User("赵六", dept);
-            long id = NewItem("HC-J25-1", catalog), other = NewItem("HC-J25-2", catalog);
+            long id = NewItem("HC-REC-1", catalog), other = NewItem("HC-REC-2", catalog);
             string deal = UserID.ToString();
             change.Action(id.ToString(), "6001", "2026-02-01", deal, "", "5", "0", "");
             long first = LastChange(id);

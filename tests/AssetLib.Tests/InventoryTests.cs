@@ -12,13 +12,13 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job19_OpenStocktakePlans()
+        public void OpenStocktakePlans()
         {
             long catalog = Catalog("盘点计划类");
             long a = Dept("总部"), b = Dept("分部", a), c = Dept("别部"), empty = Dept("空部");
-            long a0 = NewAsset("ZC-J19-0", catalog, a), b1 = NewAsset("ZC-J19-1", catalog, b, status: "1"), a5 = NewAsset("ZC-J19-5", catalog, a, status: "5", typeId: "2");
-            long[] gone = { NewAsset("ZC-J19-2", catalog, a, status: "2"), NewAsset("ZC-J19-3", catalog, a, status: "3"), NewAsset("ZC-J19-4", catalog, a, status: "4") };
-            long c0 = NewAsset("ZC-J19-C", catalog, c);
+            long a0 = NewAsset("ZC-PLAN-0", catalog, a), b1 = NewAsset("ZC-PLAN-1", catalog, b, status: "1"), a5 = NewAsset("ZC-PLAN-5", catalog, a, status: "5", typeId: "2");
+            long[] gone = { NewAsset("ZC-PLAN-2", catalog, a, status: "2"), NewAsset("ZC-PLAN-3", catalog, a, status: "3"), NewAsset("ZC-PLAN-4", catalog, a, status: "4") };
+            long c0 = NewAsset("ZC-PLAN-C", catalog, c);
             Asset.Inventory inv = new Asset.Inventory();
 
             string all = inv.Add("", "全部盘点", false, -1);
@@ -49,7 +49,7 @@ namespace AssetLib.Tests
             Assert.Equal("1,2", inv.Query(" And A.ID=" + zt).Rows[0]["AssetesType"]);
             inv.Del(long.Parse(zt));
 
-            Exec("Insert Into System_ParamValue Values(" + NextID() + ",'10102003','J19','盘点类型')");
+            Exec("Insert Into System_ParamValue Values(" + NextID() + ",'10102003','PLAN','盘点类型')");
             Assert.Contains(inv.GetAssetsType().Rows.Cast<DataRow>(), r => (string)r["ParamValueName"] == "盘点类型");
         }
 
@@ -67,7 +67,7 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job20_RecordStocktakeResults()
+        public void RecordStocktakeResults()
         {
             long first, second;
             long plan = OpenPlan("盘点结果", out first, out second);
@@ -89,7 +89,7 @@ namespace AssetLib.Tests
         }
 
         [Fact]
-        public void Job21_FinishOrDropAStocktakePlan()
+        public void FinishOrDropAStocktakePlan()
         {
             long first, second;
             long plan = OpenPlan("盘点结束", out first, out second);
