@@ -138,7 +138,8 @@ namespace AssetLib.Config
             DataSource.Query(strSQL, null, dt);
             return dt;
          }
-        public int add(string SimpleCode, string CatalogName, string FatherID, string OrderID, string Remark)
+        // 按上级 (空或0为顶层) 加入上级, 祖先与层次参数
+        private void addFatherParameters(string FatherID, string CatalogName)
         {
             string layer;
             string ancestor;
@@ -169,7 +170,11 @@ namespace AssetLib.Config
                 Parameters.addParameter("@AncestorName", ancestorName);
 
             }
-
+            Parameters.addParameter("@layer", layer);
+        }
+        public int add(string SimpleCode, string CatalogName, string FatherID, string OrderID, string Remark)
+        {
+            addFatherParameters(FatherID, CatalogName);
             if (SimpleCode != null)
                 Parameters.addParameter("@SimpleCode", SimpleCode);
             Parameters.addParameter("@CatalogName", CatalogName);
@@ -178,8 +183,6 @@ namespace AssetLib.Config
             if (Remark != null)
                 Parameters.addParameter("@Remark", Remark);
            
-            Parameters.addParameter("@layer", layer);
-             
             return this.submit(OperatorType.Add, LoggerType.Assets);
         }
         public ReturnCode Add(System.Collections.Hashtable ht, out long ID)
@@ -246,16 +249,7 @@ namespace AssetLib.Config
             if (Remark != null)
                 Parameters.addParameter("@Remark", Remark);
             if (FatherID != null)
-            {
-                // 按新的上级重算层次与祖先, 与 add 相同
-                bool top = FatherID.Equals("") || FatherID.Equals("0");
-                DataRow father = top ? null : findItem(FatherID).Rows[0];
-                int layer = top ? 0 : PublicFuction.CNullToInt(father["Layer"]);
-                Parameters.addParameter("@FatherID", top ? "0" : FatherID);
-                Parameters.addParameter("@AncestorID", top ? "|0|" : (layer > 1 ? father["AncestorID"].ToString() : "|") + father["ID"] + "|");
-                Parameters.addParameter("@AncestorName", (top ? "" : father["AncestorName"] + "->") + CatalogName);
-                Parameters.addParameter("@layer", (layer + 1).ToString());
-            }
+                addFatherParameters(FatherID, CatalogName);
             Parameters.addConditions("AND", "ID='" + (id ?? "").Replace("'", "''") + "'");
             return this.submit(OperatorType.Edit, LoggerType.Assets);
         }

@@ -145,15 +145,9 @@ namespace AssetLib.Consumables
 		#endregion	
 
 		/// <summary>
-		/// 易耗品类型数据添加操作
+		/// 按上级(空或0为顶层)加入上级,祖先与层次参数
 		/// </summary>
-		/// <param name="Code">代号</param>
-		/// <param name="CatalogName">名称</param>
-		/// <param name="FatherID">上级代号</param>
-		/// <param name="OrderID">排序</param>
-		/// <param name="Remark">备注</param>
-		/// <returns>1=成功,其它=失败</returns>
-		public int  add(string Code,string CatalogName,string FatherID,string OrderID,string Remark)
+		private void addFatherParameters(string FatherID,string CatalogName)
 		{
 			string intLayer,AncestorID,AncestorName;
 			if(FatherID!=null && !FatherID.Equals("") && !FatherID.Equals("0"))//--具有上级
@@ -177,11 +171,24 @@ namespace AssetLib.Consumables
 				Parameters.addParameter("@AncestorID",AncestorID);
 				Parameters.addParameter("@AncestorName",AncestorName);
 			}
+			Parameters.addParameter("@layer",intLayer);
+		}
 
+		/// <summary>
+		/// 易耗品类型数据添加操作
+		/// </summary>
+		/// <param name="Code">代号</param>
+		/// <param name="CatalogName">名称</param>
+		/// <param name="FatherID">上级代号</param>
+		/// <param name="OrderID">排序</param>
+		/// <param name="Remark">备注</param>
+		/// <returns>1=成功,其它=失败</returns>
+		public int  add(string Code,string CatalogName,string FatherID,string OrderID,string Remark)
+		{
+			addFatherParameters(FatherID,CatalogName);
 			Parameters.addParameter("@CatalogName",CatalogName);	
 			if(OrderID!=null) Parameters.addParameter("@OrderID",OrderID);
 			if(Remark!=null) Parameters.addParameter("@Remark",Remark);
-			Parameters.addParameter("@layer",intLayer);
 			return submit(COSystemLib.BusinessBase.OperatorType.Add);
 		}
 
@@ -232,16 +239,7 @@ namespace AssetLib.Consumables
 			Parameters.addParameter("@CatalogName",CatalogName);	
 			if(OrderID!=null) Parameters.addParameter("@OrderID",OrderID);
 			if(Remark!=null) Parameters.addParameter("@Remark",Remark);
-			if(FatherID!=null)//--按新的上级重算层次与祖先, 与 add 相同
-			{
-				bool top = FatherID.Equals("") || FatherID.Equals("0");
-				DataRow father = top ? null : findItem(FatherID).Rows[0];
-				int layer = top ? 0 : COSystemLib.Base.PublicFuction.CNullToInt(father["Layer"]);
-				Parameters.addParameter("@FatherID", top ? "0" : FatherID);
-				Parameters.addParameter("@AncestorID", top ? "|0|" : (layer>1 ? father["AncestorID"].ToString() : "|") + father["ID"] + "|");
-				Parameters.addParameter("@AncestorName", (top ? "" : father["AncestorName"] + "->") + CatalogName);
-				Parameters.addParameter("@layer", (layer+1).ToString());
-			}
+			if(FatherID!=null) addFatherParameters(FatherID,CatalogName);
 			Parameters.addConditions("AND","ID="+SqlLong(id));
 			return submit(COSystemLib.BusinessBase.OperatorType.Update);
 		}
